@@ -1,0 +1,73 @@
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace AiHub;
+
+
+/// <summary>
+/// GET api/tags
+/// </summary>
+public class OllamaTagsResult
+{
+    [JsonProperty("models")]
+    public CllamaTagsModelItem[] Models { get; set; }
+
+}
+
+public class CllamaTagsModelItem
+{
+    /// <summary>
+    /// llama3.2:latest
+    /// </summary>
+    [JsonProperty("name")]
+    public string Name { get; set; }
+
+    /// <summary>
+    /// llama3.2:latest
+    /// </summary>
+    [JsonProperty("model")]
+    public string Model { get; set; }
+
+    /// <summary>
+    /// Removes a trailing ":latest" so that names compare with registered model names. Example:
+    /// "llama3.2:latest" becomes "llama3.2". Null or blank is returned unchanged.
+    /// </summary>
+    public string GetModelName()
+    {
+        if (string.IsNullOrWhiteSpace(this.Name))
+        {
+            return this.Name;
+        }
+        if (this.Name.EndsWith(":latest", StringComparison.OrdinalIgnoreCase))
+        {
+            return this.Name.Substring(0, this.Name.Length - ":latest".Length);
+        }
+        return this.Name;
+    }
+
+    /// <summary>
+    /// 模型大小
+    /// 2019072829（单位：bytes）
+    /// </summary>
+    [JsonProperty("size")]
+    public long Size { get; set; }
+
+    [JsonProperty("details")]
+    public CllamaTagsDetailsItem details { get; set; }
+}
+
+public class CllamaTagsDetailsItem
+{
+    /// <summary>
+    /// gguf
+    /// </summary>
+    [JsonProperty("format")]
+    public string format { get; set; }
+
+    /// <summary>
+    /// llama
+    /// </summary>
+    [JsonProperty("family")]
+    public string family { get; set; }
+}

@@ -1,0 +1,74 @@
+using DeepSeekDeploy.Resources.Helper;
+using DeepSeekDeployModels.Helper;
+using DeepSeekDeployModels.Models;
+using FreeSql;
+using FreeSql.Internal.ObjectPool;
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Ioc;
+using HandyControl.Controls;
+using Microsoft.Extensions.AI;
+using Torlavex.Analysis.Models;
+using Torlavex.AppBase;
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+using Common.Ai;
+using Torlavex.AI.RAG;
+
+namespace DeepSeekDeploy.Controls.Models
+{
+    public class OfficeAiMainViewModel : ViewModelBase
+    {
+        /// <summary>
+        /// 是否显示RAG
+        /// </summary>
+        public bool IsShowRag
+        {
+            get => _IsShowRag;
+            set
+            {
+                _IsShowRag = value;
+                this.RaisePropertyChanged("IsShowRag");
+            }
+        }
+
+        private bool _IsShowRag = false;
+
+        public SendUserMessageViewModel SendModel;
+
+      
+        public ICommand LoadedCommand { get; set; }
+        public OfficeAiMainViewModel()
+        {
+            LoadedCommand = new RelayCommand(LoadedAsync);
+           
+
+        }
+        /// <summary>
+        /// Runs on every Loaded event. Each run re-fetches SendModel and calls RAGService.InitAsync
+        /// again.
+        /// </summary>
+        public async void LoadedAsync() 
+        {
+            SendModel = SimpleIoc.Default.GetInstance<SendUserMessageViewModel>();
+            SendModel.RefreshList();
+            SendModel.RefreshListItem();
+
+            // Must be set before InitMethd, which dereferences it.
+            RAGService = SimpleIoc.Default.GetInstance<IRAGService>();
+            await InitMethd();
+        }
+
+        private IRAGService RAGService { get; set; }
+        public async Task InitMethd()
+        {
+            await RAGService.InitAsync();
+            // The service is handed to AiManager only after InitAsync succeeds. If InitAsync
+            // throws, the exception surfaces from this async void handler and the handoff is
+            // skipped.
+            AiManager.Instance.RAGService = RAGService;
+        }
+    }
+}

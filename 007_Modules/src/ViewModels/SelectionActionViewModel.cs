@@ -1,0 +1,71 @@
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Command;
+using DeepSeekDeploy.Controls.Views;
+using System.Linq;
+using System.Windows;
+
+namespace Modules.ViewModels;
+
+/// <summary>
+/// 选区工具栏的 ViewModel
+/// </summary>
+public class SelectionActionViewModel : ViewModelBase
+{
+    /// <summary>
+    /// AI 询问命令
+    /// </summary>
+    public RelayCommand AiAskCommand { get; set; }
+
+    /// <summary>
+    /// 当前选中的文本
+    /// </summary>
+    public string SelectedText { get; set; }
+
+    private string _appImagePath = "0";
+    public string AppImagePath
+    {
+        get => _appImagePath;
+        set
+        {
+            _appImagePath = value;
+            RaisePropertyChanged(nameof(AppImagePath));
+        }
+    }
+
+    public SelectionActionViewModel()
+    {
+        AiAskCommand = new RelayCommand(ExecuteAiAsk);
+        // Replaces the "0" placeholder default with the packed logo resource at construction.
+        AppImagePath = "pack://application:,,,/Modules;component/Images/Icon/logo72px.png";
+    }
+
+    /// <summary>
+    /// Does nothing without a selection. Hides the toolbar window, then shows the assistant window,
+    /// creating it if none is open or restoring and activating the existing one.
+    /// </summary>
+    private void ExecuteAiAsk()
+    {
+        if (string.IsNullOrEmpty(SelectedText))
+            return;
+
+        // Matched by type name string, so renaming SelectionActionView stops the toolbar from
+        // being hidden.
+        var mainWindow = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.GetType().Name == "SelectionActionView");
+        mainWindow?.Hide();
+
+        var om = Application.Current.Windows.OfType<OfficeAiMainView>().FirstOrDefault();
+        if (om == null)
+        {
+            om = new OfficeAiMainView();
+            om.Show();
+        }
+        else
+        {
+            if (om.WindowState == WindowState.Minimized)
+                om.WindowState = WindowState.Normal;
+            om.Activate();
+        }
+
+        var m = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<OfficeAiMainViewModel>();
+    }
+}
