@@ -1,0 +1,12 @@
+namespace DeepSeekDeployModels.Helper
+{
+    /// <summary>
+    /// One shared instance of T, created on first use.
+    /// </summary>
+    public class Singleton<T> where T : class, new()
+    {
+        private static readonly System.Lazy<T> r_instance = new System.Lazy<T>(() => new T());
+
+        public static T Instance => r_instance.Value;
+    }
+}
