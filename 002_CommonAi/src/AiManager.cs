@@ -197,7 +197,7 @@ namespace Common.Ai
             return null;
         }
 
-        public void UpdateModelClient(string model, IChatClient chat, bool LocalModel = true)
+        public void UpdateModelClient(string model, IChatClient chat = null, bool LocalModel = true)
         {
             // For a local model the passed client is ignored. For a remote one, a null client
             // leaves the current client in place.
