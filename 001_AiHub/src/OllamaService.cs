@@ -329,6 +329,7 @@ public class OllamaService
                 if (string.Equals(dir, OllamaDir, StringComparison.OrdinalIgnoreCase))
                 {
                     p.Kill();
+                    p.WaitForExit(5000);
                 }
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
@@ -49,6 +50,11 @@ namespace AiHub
         public async Task StartAsync(CancellationToken cancellationToken)
         {
             using HttpResponseMessage response = await CreateDownloadResponseAsync(cancellationToken);
+            // A range request must be answered with 206, or the body is not this piece.
+            if (response.StatusCode != (r_downloadFileInfo.IsResumable ? HttpStatusCode.PartialContent : HttpStatusCode.OK))
+            {
+                throw new HttpRequestException($"Unexpected status {(int)response.StatusCode} from {r_downloadFileInfo.Uri}");
+            }
             Stream reader = await response.Content.ReadAsStreamAsync();
             // Cancellation between reads just stops the loop without throwing.
             while (!cancellationToken.IsCancellationRequested)

@@ -4,7 +4,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using HandyControl.Tools.Extension;
-using Torlavex.AI.Helpers;
 using Torlavex.AI.RAG;
 using Torlavex.AI.RAG.Entities;
 using Torlavex.AI.RAG.Enums;

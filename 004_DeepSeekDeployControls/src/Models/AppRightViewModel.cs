@@ -1,4 +1,3 @@
-using AialphaBase.AiChat;
 using CustomControls.Controls;
 using DeepSeekDeploy.Analysis;
 using Microsoft.Extensions.AI;

@@ -9,7 +9,7 @@ namespace DeepSeekDeploy.Controls.Models
         /// Clears target and adds each item again, so bindings keep the same collection instance. A
         /// null argument leaves target unchanged.
         /// </summary>
-        public static void ReplaceItems<T>(ObservableCollection<T> target, IEnumerable<T> newItems)
+        public static void ReplaceItems<T>(this ObservableCollection<T> target, IEnumerable<T> newItems)
         {
             if (target == null || newItems == null) return;
 

@@ -1,3 +1,4 @@
+using AiHub;
 using AiHub.Models;
 using Aliyun.OSS;
 using Common.Ai;

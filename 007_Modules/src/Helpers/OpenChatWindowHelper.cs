@@ -57,6 +57,7 @@ namespace Modules.Helpers
                 {
                     var window = Application.Current.Windows.OfType<Window>()
                 .FirstOrDefault(w => w.Name == "officeAiMainView");
+                    window.Show(); // closing the chat window only hides it
                     window.Activate();
                 }
             }

@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using DeepSeekDeploy.Controls.Views;
+using Modules.Views;
+using DeepSeekDeploy.Controls.Models;
 using System.Linq;
 using System.Windows;
 
@@ -63,9 +64,15 @@ public class SelectionActionViewModel : ViewModelBase
         {
             if (om.WindowState == WindowState.Minimized)
                 om.WindowState = WindowState.Normal;
+            om.Show(); // closing the chat window only hides it
             om.Activate();
         }
 
         var m = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<OfficeAiMainViewModel>();
+        // The selection goes into the input shown: the start page's before the first message,
+        // the dialogue's after it.
+        var right = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<AppRightViewModel>();
+        if (right.IsShowDialogue) GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<SendUserMessageViewModel>().SendMessage = SelectedText;
+        else right.SendMessage = SelectedText;
     }
 }

@@ -58,6 +58,11 @@ namespace Modules.Views
                 }
             });
         }
+        private void UserInfo_Click(object sender, RoutedEventArgs e)
+        {
+            new UserInfoView { Owner = this }.ShowDialog();
+        }
+
         private void Min_Click(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;

@@ -36,6 +36,11 @@ namespace Modules.Views
             //自适应容器的大小变化事件
             Events.IsSmallModeAction -= IsSmallModeHandler;
             Events.IsSmallModeAction += IsSmallModeHandler;
+            // 全局划词：其他程序里选中的文字弹出“问AI”工具栏；窗口关闭时卸下钩子。
+            _selectionService = new GlobalSelectionService();
+            _selectionService.TextSelected += OnTextSelected;
+            _selectionService.Start();
+            Closed += (s, e) => _selectionService.Dispose();
         }
 
         private void OnTextSelected(string text)

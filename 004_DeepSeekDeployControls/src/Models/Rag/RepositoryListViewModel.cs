@@ -20,6 +20,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
+using AiHub;
 using AiHub.Models;
 using AiHub.Services.Drive;
 using Torlavex.Extensions;

@@ -1,4 +1,6 @@
+using DeepSeekDeploy.Controls.MessageEvent;
 using DeepSeekDeploy.Controls.Models;
+using GalaSoft.MvvmLight.Messaging;
 using Torlavex.AppBase;
 using System;
 using System.Windows;
@@ -72,6 +74,15 @@ namespace DeepSeekDeploy.Controls.Views.MenuWindow
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        /// <summary>
+        /// 删除全部历史记录：先关闭设置窗口，再发消息给会话列表，由它在对话窗口里确认并删除。
+        /// </summary>
+        private void DeleteAllData_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+            Dispatcher.BeginInvoke(new Action(() => Messenger.Default.Send(new DeleteAllData("DeleteAll"))));
         }
     }
 }

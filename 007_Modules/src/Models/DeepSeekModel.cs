@@ -1,0 +1,9 @@
+namespace CommonModel
+{
+    /// <summary>
+    /// 进度窗口展示的模型（DeepSeekView.DeepSeek）
+    /// </summary>
+    public class DeepSeekModel
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using Torlavex.UI.Controls;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace Modules.Views
+{
+    /// <summary>
+    /// CloseRetentionAWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class CloseRetentionAWindow : Window
+    {
+        /// <summary>
+        /// Builds the controls declared in the markup.
+        /// </summary>
+        public CloseRetentionAWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
