@@ -220,6 +220,8 @@ namespace DeepSeekDeploy.Controls.Models
             try
             {
                 await manager.UpdateDataAsync();
+                // The source chosen in the settings window wins over the catalogue's default.
+                if (AppManager.Current.DataManager.LocalStore.TryGet<string>("DownloadSourceType", out var source)) manager.DownloadSourceType = source;
                 return true;
             }
             catch (Exception ex)

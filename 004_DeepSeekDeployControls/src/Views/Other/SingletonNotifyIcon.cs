@@ -96,9 +96,13 @@ namespace DeepSeekDeploy.Controls.Views.Other
             MenuItem openMainWindow = new MenuItem { Header = "打开" };
             MenuItem exit = new MenuItem { Header = "关于我们" };
             MenuItem close = new MenuItem { Header = "退出" };
-            // The order of Add calls sets the menu order: open first, then exit.
+            // The order of Add calls sets the menu order: open, settings, about us, then exit.
+            MenuItem setUp = new MenuItem { Header = "设置" };
             notifyMenu.Items.Add(openMainWindow);
+            notifyMenu.Items.Add(setUp);
+            notifyMenu.Items.Add(exit);
             notifyMenu.Items.Add(close);
+            setUp.Click += new RoutedEventHandler(MenuItemKey2_Click);
             //菜单项事件
             openMainWindow.Click += new RoutedEventHandler(MenuItemKey1_Click);
             close.Click += new RoutedEventHandler(MenuItemKey3_Click);
