@@ -33,7 +33,7 @@ namespace DeepSeekDeploy.Tests
             _process = Process.Start(info);
             _process.ErrorDataReceived += (s, e) => { };
             _process.BeginErrorReadLine();
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 300; i++)
             {
                 try
                 {

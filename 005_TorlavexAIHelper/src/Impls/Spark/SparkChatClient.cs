@@ -99,9 +99,9 @@ namespace Torlavex.AIHelper.Impls.Spark
 
             var authorizationOrigin = $"api_key=\"{Config.ApiKey}\", algorithm=\"{"hmac-sha256"}\", headers=\"{"host date request-line"}\", signature=\"{signature}\"";
 
-            // Any query string already on Config.Url is dropped, since only scheme, host and path
-            // are kept.
-            var authUrl = uri.Scheme + "://" + uri.Host + uri.LocalPath;
+            // Any query string already on Config.Url is dropped, since only scheme, host, port and
+            // path are kept.
+            var authUrl = uri.Scheme + "://" + uri.Authority + uri.LocalPath;
 
             var authorization = "authorization=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(authorizationOrigin));
             // Only space, colon and comma are escaped, which covers every character the "r" date
@@ -200,16 +200,21 @@ namespace Torlavex.AIHelper.Impls.Spark
 
                 //响应数据
                 WebSocketReceiveResult result = null;
-                // Each frame is decoded from a single 1024-byte receive; a reply frame longer than
-                // that arrives over several receives, and each piece is parsed as if it were a
-                // whole message.
+                // A reply frame longer than the 1024-byte buffer arrives over several receives;
+                // they are gathered until EndOfMessage and the whole frame is parsed.
                 var receiveBuffer = new byte[1024];
+                var received = new System.IO.MemoryStream();
+                Action receive = () =>
+                {
+                    received.SetLength(0);
+                    do
+                    {
+                        result = webSocket.ReceiveAsync(new ArraySegment<byte>(receiveBuffer), cancelToken).Result;
+                        received.Write(receiveBuffer, 0, result.Count);
+                    } while (!result.EndOfMessage);
+                };
                 //接受响应
-                if (!ExecuteWhenNotCancel(
-                    () => result = webSocket.ReceiveAsync(
-                        new ArraySegment<byte>(receiveBuffer),
-                        cancelToken).Result,
-                    out clientRes))
+                if (!ExecuteWhenNotCancel(receive, out clientRes))
                 {
                     yield return clientRes;
                     yield break;
@@ -220,7 +225,7 @@ namespace Torlavex.AIHelper.Impls.Spark
                     {
                         var results = new ChatResponse();
                         results.Message.Role = ChatRole.Assistant;
-                        var receivedMessage = Encoding.UTF8.GetString(receiveBuffer, 0, result.Count);
+                        var receivedMessage = Encoding.UTF8.GetString(received.ToArray());
                         var jsonObject = JObject.Parse(receivedMessage);
                         // A non-zero header code is a service error; the raw frame becomes
                         // ErrorMessage and the stream ends.
@@ -261,11 +266,7 @@ namespace Torlavex.AIHelper.Impls.Spark
                         break;
                     }
 
-                    if (!ExecuteWhenNotCancel(
-                        () => result = webSocket.ReceiveAsync(
-                            new ArraySegment<byte>(receiveBuffer),
-                            cancelToken).Result,
-                        out clientRes))
+                    if (!ExecuteWhenNotCancel(receive, out clientRes))
                     {
                         yield return clientRes;
                         break;
