@@ -57,13 +57,14 @@ namespace DeepSeekDeploy
             ioc.Register<AppHeadViewModel>();
             ioc.Register<RepositoryListViewModel>();
 
+            // Made before the tray icon, which takes its tooltip from the main window's title.
+            MainWindow = new HomePageView();
             var tray = SingletonNotifyIcon.Instance;
             tray.ExitClose = () => Shutdown();
             tray.AboutUs = () => new AboutUsWindow().Show();
             tray.SetUpDelegate = () => new SetupWindow().Show();
             tray.InitializeNotifyIcon();
 
-            MainWindow = new HomePageView();
             MainWindow.Show();
         }
     }

@@ -298,7 +298,9 @@ namespace DeepSeekDeploy.Controls.Models
             appRight.IsDataloading = false;
             appRight.IsShowDialogue = false;
             appRight.UploadedFiles.Clear();
+            appRight.FileMessage = string.Empty;
             appRight.SendModel.UploadedFiles.Clear();
+            appRight.SendModel.FileMessage = string.Empty;
             ConversationList.SelectConversation = conversation;
             Events.IsShowRagAction.Invoke(false);
             OfficeAiMainVm.IsShowRag = false;

@@ -348,6 +348,9 @@ namespace DeepSeekDeploy.Controls.Models
         {
             try
             {
+                // This runs from the constructor, before the window's Loaded initialises the
+                // store, so the tables are made here first (InitAsync only creates what is missing).
+                await RAGService.InitAsync();
                 Repository[] _reps = await RAGService.GetRepositories();
                 // ReplaceItems replaces the whole list, so the "-1" entry must be appended after
                 // it each time.

@@ -1,5 +1,6 @@
 using DeepSeekDeploy.Controls.MessageEvent;
 using DeepSeekDeploy.Controls.Models;
+using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Torlavex.AppBase;
 using System;
@@ -82,6 +83,9 @@ namespace DeepSeekDeploy.Controls.Views.MenuWindow
         private void DeleteAllData_Click(object sender, RoutedEventArgs e)
         {
             Close();
+            // The list's view model receives the message; opened from the home page or the tray
+            // the chat window may not have made it yet.
+            SimpleIoc.Default.GetInstance<ConversationListViewModel>();
             Dispatcher.BeginInvoke(new Action(() => Messenger.Default.Send(new DeleteAllData("DeleteAll"))));
         }
     }
