@@ -27,12 +27,13 @@ namespace DeepSeekDeploy.Resources.Controls
     /// <summary>
     /// Takes files dropped from Explorer onto a window through WM_DROPFILES, let through the
     /// message filter so drops still arrive when the program runs elevated (UAC), where OLE drag
-    /// and drop from Explorer is refused. Every dropper registered on a window gets each drop.
+    /// and drop from Explorer is refused. One dropper per window: the last one registered on a
+    /// window gets its drops.
     /// </summary>
     public class UACFileDroper
     {
         private const uint WM_DROPFILES = 0x0233, WM_COPYDATA = 0x004A, WM_COPYGLOBALDATA = 0x0049, MSGFLT_ALLOW = 1;
-        private static readonly Dictionary<IntPtr, List<UACFileDroper>> s_droppers = new Dictionary<IntPtr, List<UACFileDroper>>();
+        private static readonly Dictionary<IntPtr, UACFileDroper> s_droppers = new Dictionary<IntPtr, UACFileDroper>();
         private static readonly HwndSourceHook s_hook = WndProc;
 
         public event EventHandler<UACDropEventArgs> Drop;
@@ -40,9 +41,8 @@ namespace DeepSeekDeploy.Resources.Controls
         public void Register(Window window)
         {
             IntPtr hwnd = new WindowInteropHelper(window).EnsureHandle();
-            if (!s_droppers.TryGetValue(hwnd, out var list))
+            if (!s_droppers.ContainsKey(hwnd))
             {
-                s_droppers[hwnd] = list = new List<UACFileDroper>();
                 foreach (uint msg in new[] { WM_DROPFILES, WM_COPYDATA, WM_COPYGLOBALDATA })
                     ChangeWindowMessageFilterEx(hwnd, msg, MSGFLT_ALLOW, IntPtr.Zero);
                 DragAcceptFiles(hwnd, true);
@@ -50,27 +50,22 @@ namespace DeepSeekDeploy.Resources.Controls
                 source.AddHook(s_hook);
                 source.Disposed += (s, e) => s_droppers.Remove(hwnd);
             }
-            if (!list.Contains(this))
-                list.Add(this);
+            s_droppers[hwnd] = this;
         }
 
         public void Unregister(Window window)
         {
             IntPtr hwnd = new WindowInteropHelper(window).Handle;
-            if (!s_droppers.TryGetValue(hwnd, out var list))
+            if (!s_droppers.TryGetValue(hwnd, out var droper) || droper != this)
                 return;
-            list.Remove(this);
-            if (list.Count == 0)
-            {
-                s_droppers.Remove(hwnd);
-                DragAcceptFiles(hwnd, false);
-                HwndSource.FromHwnd(hwnd)?.RemoveHook(s_hook);
-            }
+            s_droppers.Remove(hwnd);
+            DragAcceptFiles(hwnd, false);
+            HwndSource.FromHwnd(hwnd)?.RemoveHook(s_hook);
         }
 
         private static IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg != WM_DROPFILES || !s_droppers.TryGetValue(hwnd, out var list))
+            if (msg != WM_DROPFILES || !s_droppers.TryGetValue(hwnd, out var droper))
                 return IntPtr.Zero;
             var files = new string[DragQueryFile(wParam, uint.MaxValue, null, 0)];
             for (uint i = 0; i < files.Length; i++)
@@ -84,8 +79,7 @@ namespace DeepSeekDeploy.Resources.Controls
             handled = true;
             // Client pixels to device-independent units, the units of WPF's PointToScreen.
             Point point = HwndSource.FromHwnd(hwnd).CompositionTarget.TransformFromDevice.Transform(new Point(pt.X, pt.Y));
-            foreach (var droper in list.ToArray())
-                droper.Drop?.Invoke(droper, new UACDropEventArgs(files, point));
+            droper.Drop?.Invoke(droper, new UACDropEventArgs(files, point));
             return IntPtr.Zero;
         }
 

@@ -1,10 +1,14 @@
+using System.ComponentModel;
+
 namespace Torlavex.AI.RAG.Entities
 {
     /// <summary>
     /// 知识库
     /// </summary>
-    public class Repository : EntityBase
+    public class Repository : EntityBase, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
         /// <summary>
         /// 知识库名称
         /// </summary>
@@ -30,10 +34,20 @@ namespace Torlavex.AI.RAG.Entities
         /// </summary>
         public string ModelCfg { get; set; }
 
+        private int _docCount;
         /// <summary>
-        /// 文档数量（界面使用，不是数据表列）
+        /// 文档数量（界面使用，不是数据表列；界面随之刷新）
         /// </summary>
         [NotColumn]
-        public int DocCount { get; set; }
+        public int DocCount
+        {
+            get { return _docCount; }
+            set
+            {
+                if (_docCount == value) { return; }
+                _docCount = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DocCount)));
+            }
+        }
     }
 }

@@ -247,8 +247,7 @@ namespace DeepSeekDeploy.Controls.Models
         }
 
         /// <summary>
-        /// Puts the mode picker back and restores the default hint. SendModel is not told, so the
-        /// mode it last received stays with it.
+        /// Puts the mode picker back and restores the default hint, here and on SendModel.
         /// </summary>
         private void CloseSelectedMode()
         {
@@ -256,6 +255,7 @@ namespace DeepSeekDeploy.Controls.Models
             SelectedModeName = string.Empty;
             SelectedModeIcon = string.Empty;
             DefaultText = "请输入内容，【Shift】+【回车】可换行输入";
+            SendModel.CloseSelectedMode();
         }
 
         public void ClearMessage()
@@ -290,13 +290,15 @@ namespace DeepSeekDeploy.Controls.Models
             }
             IsShowDialogue = true;
 
-            // SendModel gets a copy of the file list, so later uploads or removals here do not
-            // change a message that has already gone.
+            // SendModel gets a copy of the file list; the start page's own files and their text
+            // are cleared once sent, so the next new chat starts without them.
             ObservableCollection<string> uploadedFiles = new ObservableCollection<string>(UploadedFiles);
             SendModel.UploadedFiles = uploadedFiles;
             SendModel.FileMessage = FileMessage;
             SendModel.SendMessage = SendMessage;
             SendModel.SendMethod();
+            UploadedFiles.Clear();
+            FileMessage = "";
         }
 
 

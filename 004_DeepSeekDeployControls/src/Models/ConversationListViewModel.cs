@@ -337,6 +337,7 @@ namespace DeepSeekDeploy.Controls.Models
                             Switchover = true;
                             await GetIdAllDataList(SelectConversation);
                         }
+                        else return;
                     }
                     else
                     {

@@ -45,9 +45,9 @@ namespace DeepSeekDeploy.Controls.Views
             var textBox = sender as UserTextBox;
             if (e.Key == Key.Return)
             {
-                // Only plain Ctrl+Enter inserts a line break; Ctrl+Shift+Enter falls to the last
+                // Only plain Shift+Enter inserts a line break; Ctrl+Shift+Enter falls to the last
                 // branch.
-                if(Keyboard.Modifiers == ModifierKeys.Control)
+                if(Keyboard.Modifiers == ModifierKeys.Shift)
                 {
                     // Caret is saved before Text changes, because replacing Text resets it.
                     var currentCaretIndex = textBox.CaretIndex;

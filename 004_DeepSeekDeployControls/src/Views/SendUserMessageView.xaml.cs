@@ -45,10 +45,10 @@ namespace DeepSeekDeploy.Controls.Views
         {
             var textbox = sender as UserTextBox;
             // Every Return press is marked handled, so the text box itself never inserts a line
-            // break; only the Ctrl branch adds one by hand.
+            // break; only the Shift branch adds one by hand.
             if (e.Key == Key.Return)
             {
-                if (Keyboard.Modifiers == ModifierKeys.Control)
+                if (Keyboard.Modifiers == ModifierKeys.Shift)
                 {
                     // 插入换行符到光标位置
                     int caretIndex = textbox.CaretIndex;
@@ -66,7 +66,7 @@ namespace DeepSeekDeploy.Controls.Views
                 }
                 else
                 {
-                    // Shift, Alt or other Return combinations do nothing at all.
+                    // Ctrl, Alt or other Return combinations do nothing at all.
                     e.Handled = true; // 忽略其他组合
                 }
             }

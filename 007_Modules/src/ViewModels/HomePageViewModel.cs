@@ -120,26 +120,27 @@ namespace Modules.ViewModels
 
         private async void ProgressCallback_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            // A ProgressValue of 100 or more means the one-click deploy has finished. The largest
-            // pulled model that is not a RAG model is opened in the chat window. The button label
-            // only changes while the state is Pulling or Downloading.
+            // The progress State becoming Completed (set by OneClickDeployAsync once the model is
+            // created) means the one-click deploy has finished. The largest pulled model that is
+            // not a RAG model is opened in the chat window. The button label only changes while
+            // the state is Pulling or Downloading.
+            if (e.PropertyName == "State" && ModelVm.Instance.ProgressCallback.State == AiHub.ProgressState.Completed)
+            {
+                DownloadState = DownloadState.Downloaded;
+                AnalysisReportHelper.Report_ModelDownloadComplete(ModelVm.Instance.Manager.DownloadSourceType);
+                var openModel = ModelVm.Instance.Manager.Models
+                   .OrderByDescending(m => m.Info.Size)
+                   .FirstOrDefault(m => m.State == ModelPullState.Pulled && !m.Info.IsRagModel);
+                await Torlavex.UI.UIEx.RunOnUI(async () =>
+                {
+                    await OpenChatWindowHelper.OpenChatWindow(openModel);
+                    Events.OpenExitVipAction -= OpenExitVipActionHandle;
+                    AppManager.Current.DataManager.LocalStore.Set<bool>("OpenedChatWindow", true);
+                    _window.Hide();
+                });
+            }
             if (e.PropertyName == "ProgressValue")
             {
-                if (ModelVm.Instance.ProgressCallback.ProgressValue >= 100)
-                {
-                    DownloadState = DownloadState.Downloaded;
-                    AnalysisReportHelper.Report_ModelDownloadComplete(ModelVm.Instance.Manager.DownloadSourceType);
-                    var openModel = ModelVm.Instance.Manager.Models
-                       .OrderByDescending(m => m.Info.Size)
-                       .FirstOrDefault(m => m.State == ModelPullState.Pulled && !m.Info.IsRagModel);
-                    await Torlavex.UI.UIEx.RunOnUI(async () =>
-                    {
-                        await OpenChatWindowHelper.OpenChatWindow(openModel);
-                        Events.OpenExitVipAction -= OpenExitVipActionHandle;
-                        AppManager.Current.DataManager.LocalStore.Set<bool>("OpenedChatWindow", true);
-                        _window.Hide();
-                    });
-                }
                 if (ModelVm.Instance.ProgressCallback.State == AiHub.ProgressState.Pulling)
                 {
                     DownloadButtonContent = "部署中 " + ModelVm.Instance.ProgressCallback.ProgressValue.ToString("0.0") + "%";
@@ -185,11 +186,9 @@ namespace Modules.ViewModels
               AnalysisReportHelper.Report_ClickDeploy();
               if (DownloadState == DownloadState.Downloaded)
               {
-                  // Unlike the completion path, this may pick a RAG model if it is the largest one
-                  // pulled.
                   var openModel = ModelVm.Instance.Manager.Models
                      .OrderByDescending(m => m.Info.Size)
-                     .FirstOrDefault(m => m.State == ModelPullState.Pulled);
+                     .FirstOrDefault(m => m.State == ModelPullState.Pulled && !m.Info.IsRagModel);
                   await OpenChatWindowHelper.OpenChatWindow(openModel);
                   Events.OpenExitVipAction -= OpenExitVipActionHandle;
                   AppManager.Current.DataManager.LocalStore.Set<bool>("OpenedChatWindow", true);
@@ -325,12 +324,12 @@ namespace Modules.ViewModels
                             {
                                 var openModel = ModelVm.Instance.Manager.Models
                                    .OrderByDescending(m => m.Info.Size)
-                                   .FirstOrDefault(m => m.State == ModelPullState.Pulled);
-                                // This blocks on the chat window task while running on the
-                                // caller's thread. The steps after it hide the home window and
-                                // record "OpenedChatWindow" so the retention prompt is no longer
-                                // hooked.
-                                OpenChatWindowHelper.OpenChatWindow(openModel).Wait();
+                                   .FirstOrDefault(m => m.State == ModelPullState.Pulled && !m.Info.IsRagModel);
+                                // The chat window is started without blocking the UI thread that
+                                // its continuations need. The steps after it hide the home window
+                                // and record "OpenedChatWindow" so the retention prompt is no
+                                // longer hooked.
+                                _ = OpenChatWindowHelper.OpenChatWindow(openModel);
                                 Events.OpenExitVipAction -= OpenExitVipActionHandle;
                                 _window.Hide();
                                 AppManager.Current.DataManager.LocalStore.Set<bool>("OpenedChatWindow", true);
@@ -356,8 +355,8 @@ namespace Modules.ViewModels
                         {
                             var openModel = ModelVm.Instance.Manager.Models
                                .OrderByDescending(m => m.Info.Size)
-                               .FirstOrDefault(m => m.State == ModelPullState.Pulled);
-                            OpenChatWindowHelper.OpenChatWindow(openModel).Wait();
+                               .FirstOrDefault(m => m.State == ModelPullState.Pulled && !m.Info.IsRagModel);
+                            _ = OpenChatWindowHelper.OpenChatWindow(openModel);
                             Events.OpenExitVipAction -= OpenExitVipActionHandle;
                             _window.Hide();
                             AppManager.Current.DataManager.LocalStore.Set<bool>("OpenedChatWindow", true);

@@ -64,9 +64,9 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
     public OfficeAiMainViewModel()
     {
         // Removing before adding keeps each static event at one subscription per handler even if
-        // this view model is constructed more than once.
-        Events.OpenExitVipAction -= OpenExitVipActionHandle;
-        Events.OpenExitVipAction += OpenExitVipActionHandle;
+        // this view model is constructed more than once. The exit retention handler is assigned,
+        // so once the chat window exists it is the only one (the home page's is replaced).
+        Events.OpenExitVipAction = OpenExitVipActionHandle;
 
         Events.OpenVipAction -= OpenVipHandle;
         Events.OpenVipAction += OpenVipHandle;

@@ -65,9 +65,11 @@ namespace Modules.Views
                     vm.SelectedText = text;
                 }
 
-                // The cursor position is in screen pixels and is used directly as WPF units, so
-                // placement drifts on scaled displays.
-                var point = System.Windows.Forms.Cursor.Position;
+                // The cursor position is in device pixels; the window's DPI scale turns it into
+                // WPF units.
+                var cursor = System.Windows.Forms.Cursor.Position;
+                var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
+                var point = new Point(cursor.X / dpi.DpiScaleX, cursor.Y / dpi.DpiScaleY);
                 _actionView.Left = point.X + 10;
                 _actionView.Top = point.Y + 10;
 

@@ -419,9 +419,6 @@ namespace DeepSeekDeploy.Controls.Models.Rag
             AddRagAction?.Invoke();
 
             if (string.IsNullOrWhiteSpace(item.Item2)) return;
-            // Set to 1 before AddFileData, which adds 1 again on success, so after one file the
-            // count reads 2.
-            Repository.DocCount = 1;
             await AddFileData(item.Item2);
         }
 
