@@ -311,7 +311,6 @@ namespace Torlavex.AIHelper.Impls
         /// </summary>
         public virtual IEnumerable<string> CreateContentUseStream(Document doc, OutlineItem outlineItem)
         {
-            this.isCancel = false;
             this.AddContentPrompt();
 
             ChatRequest request = new ChatRequest();

@@ -34,5 +34,20 @@ namespace DeepSeekDeploy.Tests.AIHelper
                 markdown.Split('\n').Where(l => l.StartsWith("#")));
             Assert.Contains("的章节“2.1 出发”", markdown);
         }
+
+        [Fact]
+        public void CancelAtTheFirstSectionHeadingFillsNoLaterSection()
+        {
+            var creator = (DocumentCreator)AIHelperFactory.Instance.CreateDocumentCreator(new QwenChatClientConfig { Url = servers.OpenAiUrl, Model = "qwen-test", ApiKey = "key" });
+            creator.UserPromptOutlineTemplate = "# {title}\n## 1. 起因\n## 2. 经过";
+            var doc = new Document { Title = "一次旅行", OutputFormat = DocumentOutputFormat.Markdown };
+            creator.CreateOutline(doc);
+
+            foreach (var part in creator.CreateDocumentUseStream(doc))
+            {
+                if (part == doc.GetFormatSubTitle(doc.OutlineItems[0])) creator.Cancel();
+            }
+            Assert.True(string.IsNullOrEmpty(doc.OutlineItems[1].Content));
+        }
     }
 }

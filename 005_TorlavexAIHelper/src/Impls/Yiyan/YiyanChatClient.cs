@@ -76,8 +76,9 @@ namespace Torlavex.AIHelper.Impls.Yiyan
                 .ToList();
 
             // The list is rebuilt from the end. The newest message goes in first, then older ones
-            // are taken two at a time and kept only as a user-then-assistant pair. For example,
-            // [u1,a1,u2,a2,u3] is kept whole, but [u1,a1,u2,u3] keeps only u3.
+            // are taken two at a time and kept only as a user-then-assistant pair; an unpaired
+            // message drops only itself. For example, [u1,a1,u2,a2,u3] is kept whole, and
+            // [u1,a1,u2,u3] keeps u1, a1 and u3.
             var newMessages = new List<object>();
 
             // 最后一条消息必须是用户消息
@@ -91,11 +92,11 @@ namespace Torlavex.AIHelper.Impls.Yiyan
                 var lastMessage = messages.Last();
                 var secondlyLastMessage = messages[messages.Count - 2];
                 messages.RemoveAt(messages.Count - 1);
-                messages.RemoveAt(messages.Count - 1);
 
                 // 丢弃未成功请求消息
                 if (secondlyLastMessage.role == ChatRole.User.ToString().ToLower() && lastMessage.role == ChatRole.Assistant.ToString().ToLower())
                 {
+                    messages.RemoveAt(messages.Count - 1);
                     newMessages.Insert(0, lastMessage);
                     newMessages.Insert(0, secondlyLastMessage);
                 }
