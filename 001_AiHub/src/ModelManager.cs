@@ -90,7 +90,7 @@ namespace AiHub
                     r_models.Clear();
                     r_downloadSourceDic.Clear();
                     this.Models.Clear();
-                    ModelsData data = await ConfigDownloadHelper.DownloadAsync<ModelsData>("https://config.example/pull/record/getTencentDownloadInfo?bucketName=<BUCKET_NAME>&filePath=models-new.json --DownloadUrl=data.url", 3);
+                    ModelsData data = await ConfigDownloadHelper.DownloadAsync<ModelsData>((Environment.GetEnvironmentVariable("DEEPSEEKDEPLOY_CATALOGUE_URL") ?? "https://config.example/pull/record/getTencentDownloadInfo?bucketName=<BUCKET_NAME>&filePath=models-new.json") + " --DownloadUrl=data.url", 3);
                     r_models.AddRange(data.Models);
                     foreach (var item in data.DownloadSourceDic)
                     {

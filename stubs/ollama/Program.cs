@@ -93,13 +93,14 @@ JsonObject Tags()
             ["name"] = (string)manifest["name"],
             ["model"] = (string)manifest["name"],
             ["size"] = (long)manifest["size"],
-            ["details"] = new JsonObject { ["format"] = "gguf", ["family"] = "stand-in" },
+            ["details"] = new JsonObject { ["format"] = "gguf", ["family"] = (string)manifest["family"] },
         });
     }
     return new JsonObject { ["models"] = models };
 }
 
-// Registers a model from the blobs named in "files" (digest "sha256:x" is the file blobs/sha256-x).
+// Registers a model from the GGUF blobs named in "files" (digest "sha256:x" is the file
+// blobs/sha256-x); its family is the blob's general.architecture.
 async Task CreateAsync(HttpListenerResponse res, JsonNode body)
 {
     var name = (string)body?["model"];
@@ -110,6 +111,7 @@ async Task CreateAsync(HttpListenerResponse res, JsonNode body)
         return;
     }
     long size = 0;
+    string family = null;
     foreach (var file in body["files"]?.AsObject() ?? new JsonObject())
     {
         var blob = Path.Combine(modelsDir, "blobs", ((string)file.Value ?? "").Replace(':', '-'));
@@ -119,6 +121,13 @@ async Task CreateAsync(HttpListenerResponse res, JsonNode body)
             await WriteJsonAsync(res, new JsonObject { ["error"] = $"blob {file.Value} not found" });
             return;
         }
+        family = GgufArchitecture(blob);
+        if (family == null)
+        {
+            res.StatusCode = 400;
+            await WriteJsonAsync(res, new JsonObject { ["error"] = $"blob {file.Value} is not a GGUF file" });
+            return;
+        }
         size += new FileInfo(blob).Length;
     }
     if (!name.Contains(':')) name += ":latest";
@@ -126,9 +135,50 @@ async Task CreateAsync(HttpListenerResponse res, JsonNode body)
     res.SendChunked = true;
     await WriteLineAsync(res, new JsonObject { ["status"] = "parsing GGUF" });
     File.WriteAllText(Path.Combine(manifestsDir, name.Replace(':', '_').Replace('/', '_') + ".json"),
-        new JsonObject { ["name"] = name, ["size"] = size }.ToJsonString());
+        new JsonObject { ["name"] = name, ["size"] = size, ["family"] = family }.ToJsonString());
     await WriteLineAsync(res, new JsonObject { ["status"] = "writing manifest" });
     await WriteLineAsync(res, new JsonObject { ["status"] = "success" });
+}
+
+// general.architecture from the header of a GGUF file (version 2 or 3: magic, version, tensor
+// count, then key/value pairs); null when the file is not GGUF.
+string GgufArchitecture(string path)
+{
+    try
+    {
+        using var r = new BinaryReader(File.OpenRead(path));
+        if (r.ReadUInt32() != 0x46554747) return null; // "GGUF"
+        r.ReadUInt32();
+        r.ReadUInt64();
+        var count = r.ReadUInt64();
+        for (ulong i = 0; i < count; i++)
+        {
+            var key = GgufString(r);
+            var type = r.ReadUInt32();
+            if (key == "general.architecture" && type == 8) return GgufString(r);
+            SkipGgufValue(r, type);
+        }
+        return "";
+    }
+    catch (Exception ex) when (ex is EndOfStreamException || ex is IndexOutOfRangeException || ex is OverflowException)
+    {
+        return null;
+    }
+}
+
+string GgufString(BinaryReader r) => Encoding.UTF8.GetString(r.ReadBytes(checked((int)r.ReadUInt64())));
+
+// Value types 0-12: u8, i8, u16, i16, u32, i32, f32, bool, string, array, u64, i64, f64.
+void SkipGgufValue(BinaryReader r, uint type)
+{
+    if (type == 8) r.BaseStream.Seek(checked((long)r.ReadUInt64()), SeekOrigin.Current);
+    else if (type == 9)
+    {
+        var itemType = r.ReadUInt32();
+        var n = r.ReadUInt64();
+        for (ulong i = 0; i < n; i++) SkipGgufValue(r, itemType);
+    }
+    else r.BaseStream.Seek(new[] { 1, 1, 2, 2, 4, 4, 4, 1, 0, 0, 8, 8, 8 }[type], SeekOrigin.Current);
 }
 
 // The last user message of an OpenAI/Ollama style "messages" array.

@@ -38,12 +38,20 @@ namespace DeepSeekDeploy.Tests.AiHub
                 Assert.Empty(await service.GetTagsAsync());
 
                 Directory.CreateDirectory(Path.Combine(service.ModelsDir, "blobs"));
-                File.WriteAllBytes(Path.Combine(service.ModelsDir, "blobs", "sha256-abc"), new byte[10]);
+                // A GGUF header: magic, version 3, no tensors, one key: general.architecture = "bert".
+                var gguf = new MemoryStream();
+                using (var w = new BinaryWriter(gguf))
+                {
+                    w.Write(0x46554747u); w.Write(3u); w.Write(0ul); w.Write(1ul);
+                    w.Write(20ul); w.Write(System.Text.Encoding.ASCII.GetBytes("general.architecture")); w.Write(8u);
+                    w.Write(4ul); w.Write(System.Text.Encoding.ASCII.GetBytes("bert"));
+                }
+                File.WriteAllBytes(Path.Combine(service.ModelsDir, "blobs", "sha256-abc"), gguf.ToArray());
                 var results = service.Create(new OllamaCreateParams { Model = "m1", Files = new Dictionary<string, string> { ["gguf"] = "sha256:abc" } }).ToList();
                 Assert.Equal("success", results.Last().Status);
                 var tag = Assert.Single(await service.GetTagsAsync());
                 Assert.Equal("m1", tag.GetModelName());
-                Assert.Equal(10, tag.Size);
+                Assert.Equal(gguf.ToArray().Length, tag.Size);
 
                 var missing = service.Create(new OllamaCreateParams { Model = "m2", Files = new Dictionary<string, string> { ["gguf"] = "sha256:none" } }).ToList();
                 Assert.NotNull(Assert.Single(missing).Error);
