@@ -1,8 +1,8 @@
 // Stand-in for the HuggingFace tokenizer library (Torlavex.AI.Tokenizers). It reads the vocabulary
-// of a tokenizer.json ("model.vocab": the Unigram list [[piece, score], ...] or a {piece: id} map)
-// and cuts text by greedy longest match, spaces written as the Metaspace "▁", keeping each token's
-// character offsets in the text. A character missing from the vocabulary becomes the unknown
-// token. Not the real library.
+// of a tokenizer.json ("model.vocab": the Unigram list [[piece, score], ...]) and cuts text by
+// greedy longest match, spaces written as the Metaspace "▁", keeping each token's character
+// offsets in the text. A character missing from the vocabulary is a token of its own. Not the
+// real library.
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -26,8 +26,6 @@ namespace Torlavex.AI.Tokenizers
     /// </summary>
     public class TextToken
     {
-        public int Id { get; set; }
-
         public TextOffset Offset { get; set; }
     }
 
@@ -48,24 +46,17 @@ namespace Torlavex.AI.Tokenizers
 
     public class HuggingFaceTokenizer : ITokenizer
     {
-        private readonly Dictionary<string, int> _vocab = new Dictionary<string, int>();
-        private readonly int _unkId;
+        private readonly HashSet<string> _vocab = new HashSet<string>();
         private readonly int _maxPieceLength;
 
         private HuggingFaceTokenizer(JObject model)
         {
             if (model?["vocab"] is JArray list)
             {
-                for (int i = 0; i < list.Count; i++) { _vocab[(string)list[i][0]] = i; }
-            }
-            else if (model?["vocab"] is JObject map)
-            {
-                foreach (var p in map.Properties()) { _vocab[p.Name] = (int)p.Value; }
+                foreach (var piece in list) { _vocab.Add((string)piece[0]); }
             }
             if (_vocab.Count == 0) { throw new InvalidDataException("tokenizer.json has no model.vocab"); }
-            _unkId = model["unk_id"]?.Type == JTokenType.Integer ? (int)model["unk_id"]
-                : _vocab.TryGetValue((string)model["unk_token"] ?? "<unk>", out int id) ? id : 0;
-            _maxPieceLength = _vocab.Keys.Max(k => k.Length);
+            _maxPieceLength = _vocab.Max(k => k.Length);
         }
 
         public static HuggingFaceTokenizer FromFile(string path)
@@ -84,17 +75,12 @@ namespace Torlavex.AI.Tokenizers
             while (i < s.Length)
             {
                 int len = Math.Min(_maxPieceLength, s.Length - i);
-                int id = _unkId;
-                for (; len > 0; len--)
-                {
-                    if (_vocab.TryGetValue(s.Substring(i, len), out id)) { break; }
-                }
+                while (len > 0 && !_vocab.Contains(s.Substring(i, len))) { len--; }
                 if (len == 0)
                 {
-                    id = _unkId;
                     len = char.IsHighSurrogate(s[i]) && i + 1 < s.Length ? 2 : 1;
                 }
-                tokens.Add(new TextToken { Id = id, Offset = new TextOffset { Start = i, End = i + len } });
+                tokens.Add(new TextToken { Offset = new TextOffset { Start = i, End = i + len } });
                 i += len;
             }
             return tokens;

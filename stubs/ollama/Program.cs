@@ -54,8 +54,6 @@ async Task HandleAsync(HttpListenerContext ctx)
         }
         switch ((req.HttpMethod, path))
         {
-            case ("GET", ""): await WriteAsync(res, "text/plain", "Ollama is running"); break;
-            case ("GET", "/api/version"): await WriteJsonAsync(res, new JsonObject { ["version"] = Version }); break;
             case ("GET", "/api/tags"): await WriteJsonAsync(res, Tags()); break;
             case ("POST", "/api/create"): await CreateAsync(res, body); break;
             case ("POST", "/api/chat"): await OllamaChatAsync(res, body); break;
@@ -205,12 +203,6 @@ async Task OllamaChatAsync(HttpListenerResponse res, JsonNode body)
     var model = (string)body?["model"] ?? "";
     var question = LastUserText(body);
     var pieces = new[] { "<think>", "The user asked: " + question, "</think>" }.Concat(ReplyPieces(question)).ToArray();
-    bool stream = (bool?)body?["stream"] ?? true;
-    if (!stream)
-    {
-        await WriteJsonAsync(res, OllamaChunk(model, string.Concat(pieces), true));
-        return;
-    }
     res.ContentType = "application/x-ndjson";
     res.SendChunked = true;
     foreach (var piece in pieces)
@@ -246,20 +238,6 @@ async Task OpenAiChatAsync(HttpListenerResponse res, JsonNode body)
     var id = "chatcmpl-" + Guid.NewGuid().ToString("N");
     var created = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
     var usage = new JsonObject { ["prompt_tokens"] = 1, ["completion_tokens"] = pieces.Length, ["total_tokens"] = pieces.Length + 1 };
-    if (!((bool?)body?["stream"] ?? false))
-    {
-        await WriteJsonAsync(res, new JsonObject
-        {
-            ["id"] = id, ["object"] = "chat.completion", ["created"] = created, ["model"] = model,
-            ["choices"] = new JsonArray(new JsonObject
-            {
-                ["index"] = 0, ["finish_reason"] = "stop",
-                ["message"] = new JsonObject { ["role"] = "assistant", ["content"] = string.Concat(pieces) },
-            }),
-            ["usage"] = usage,
-        });
-        return;
-    }
     res.ContentType = "text/event-stream";
     res.SendChunked = true;
     for (int i = 0; i <= pieces.Length; i++)
@@ -280,21 +258,16 @@ async Task OpenAiChatAsync(HttpListenerResponse res, JsonNode body)
 
 async Task EmbeddingsAsync(HttpListenerResponse res, JsonNode body)
 {
-    var input = body?["input"];
-    var texts = input is JsonArray arr ? arr.Select(p => (string)p ?? "").ToList() : new List<string> { (string)input ?? "" };
-    var data = new JsonArray();
-    for (int i = 0; i < texts.Count; i++)
+    var text = (string)body?["input"] ?? "";
+    var data = new JsonArray(new JsonObject
     {
-        data.Add(new JsonObject
-        {
-            ["object"] = "embedding", ["index"] = i,
-            ["embedding"] = new JsonArray(Embed(texts[i]).Select(v => (JsonNode)v).ToArray()),
-        });
-    }
+        ["object"] = "embedding", ["index"] = 0,
+        ["embedding"] = new JsonArray(Embed(text).Select(v => (JsonNode)v).ToArray()),
+    });
     await WriteJsonAsync(res, new JsonObject
     {
         ["object"] = "list", ["data"] = data, ["model"] = (string)body?["model"] ?? "",
-        ["usage"] = new JsonObject { ["prompt_tokens"] = texts.Sum(t => t.Length), ["total_tokens"] = texts.Sum(t => t.Length) },
+        ["usage"] = new JsonObject { ["prompt_tokens"] = text.Length, ["total_tokens"] = text.Length },
     });
 }
 

@@ -41,15 +41,12 @@ namespace Torlavex.AppBase
         public PublishPlatform Platform { get; set; } = PublishPlatform.DeepSeekDeploy;
     }
 
-    /// <summary>A/B tests are not run: no role is held unless a caller puts it in Roles.</summary>
+    /// <summary>A/B tests are not run: no role is held.</summary>
     public class ABTestManager
     {
-        /// <summary>Test name to role.</summary>
-        public System.Collections.Generic.Dictionary<string, string> Roles { get; } = new System.Collections.Generic.Dictionary<string, string>();
-
         public bool IsRole(string testName, string role)
         {
-            return Roles.TryGetValue(testName, out var r) && r == role;
+            return false;
         }
     }
 }
