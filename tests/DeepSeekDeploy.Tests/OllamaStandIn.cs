@@ -31,21 +31,22 @@ namespace DeepSeekDeploy.Tests
             info.EnvironmentVariables["OLLAMA_HOST"] = Host;
             info.EnvironmentVariables["OLLAMA_MODELS"] = ModelsDir;
             _process = Process.Start(info);
-            _process.ErrorDataReceived += (s, e) => { };
-            _process.BeginErrorReadLine();
-            for (int i = 0; i < 300; i++)
+            if (!WaitUntilListening(_process, 30000))
             {
-                try
-                {
-                    using (var client = new WebClient()) { client.DownloadString(BaseUrl + "/api/tags"); }
-                    return;
-                }
-                catch (WebException)
-                {
-                    Thread.Sleep(100);
-                }
+                throw new TimeoutException("the Ollama stand-in did not start on " + Host);
             }
-            throw new TimeoutException("the Ollama stand-in did not start on " + Host);
+        }
+
+        /// <summary>
+        /// Waits for a stand-in's "Listening" line instead of connecting to it: a connection made
+        /// while .NET's managed HttpListener starts can crash the stand-in.
+        /// </summary>
+        internal static bool WaitUntilListening(Process process, int milliseconds)
+        {
+            var listening = new ManualResetEventSlim();
+            process.ErrorDataReceived += (s, e) => { if (e.Data == null || e.Data.StartsWith("Listening")) listening.Set(); };
+            process.BeginErrorReadLine();
+            return listening.Wait(milliseconds) && !process.HasExited;
         }
 
         public static int FreePort()

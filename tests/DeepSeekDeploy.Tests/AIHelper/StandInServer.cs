@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
-using System.Threading;
 using Torlavex.AIHelper.Impls.Spark;
 using Torlavex.AIHelper.Impls.Yiyan;
 using Xunit;
@@ -32,19 +30,9 @@ namespace DeepSeekDeploy.Tests.AIHelper
                 RedirectStandardError = true,
             };
             _process = Process.Start(info);
-            _process.ErrorDataReceived += (s, e) => { };
-            _process.BeginErrorReadLine();
-            for (int i = 0; i < 100; i++)
+            if (OllamaStandIn.WaitUntilListening(_process, 10000))
             {
-                try
-                {
-                    using (var client = new TcpClient()) { client.Connect("127.0.0.1", port); }
-                    return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
+                return;
             }
             Dispose();
             throw new TimeoutException($"the {name} stand-in did not start on {Host}");
