@@ -74,7 +74,7 @@ public class DownloadSourceInfo
             }
             // item.Url is used as a file path inside the bucket and is appended without URL
             // encoding.
-            var url = "https://downloads.example/pull/record/getTencentDownloadInfo?bucketName=YOUR_BUCKET_NAME&filePath=" + item.Url + "&packageName=" + AppStore.PackageName;
+            var url = (Environment.GetEnvironmentVariable("DEEPSEEKDEPLOY_DOWNLOADS_URL") ?? "https://downloads.example/pull/record/getTencentDownloadInfo?bucketName=YOUR_BUCKET_NAME") + "&filePath=" + item.Url + "&packageName=" + AppStore.PackageName;
             // This blocks the calling thread on the HTTP call, and network or HTTP errors
             // propagate to the caller.
             var json = AiHubFactory.HttpClient.GetStringAsync(url).GetAwaiter().GetResult();

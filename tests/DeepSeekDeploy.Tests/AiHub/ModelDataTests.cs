@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AiHub;
 using AiHub.Helpers;
+using DeepSeekDeploy.Config;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -56,6 +57,35 @@ namespace DeepSeekDeploy.Tests.AiHub
             Assert.Equal("abc", source.GetModelSha256());
             Assert.Equal("http://127.0.0.1/a.json", source.GetModelfileUrl());
             Assert.Null(source.GetOllamaUrl());
+        }
+
+        [Fact]
+        public void TencentOssSourceAsksTheDownloadsServerOnceWithin30Seconds()
+        {
+            int infoCalls = 0;
+            string query = null;
+            using (var server = new LocalHttpServer(async ctx =>
+            {
+                Interlocked.Increment(ref infoCalls);
+                query = ctx.Request.Url.Query;
+                await LocalHttpServer.WriteAsync(ctx, "{\"data\":{\"url\":\"http://127.0.0.1/signed/" + ctx.Request.QueryString["filePath"] + "\"}}");
+            }))
+            {
+                Environment.SetEnvironmentVariable("DEEPSEEKDEPLOY_DOWNLOADS_URL", server.BaseUrl + "pull/record/getTencentDownloadInfo?bucketName=models");
+                try
+                {
+                    var source = JsonConvert.DeserializeObject<DownloadSourceInfo>(@"{""Name"":""small"",""Items"":[
+                        {""Name"":""model"",""Url"":""small.gguf"",""UrlType"":""TencentOss""}]}");
+                    Assert.Equal("http://127.0.0.1/signed/small.gguf", source.GetModelUrl());
+                    Assert.Equal("?bucketName=models&filePath=small.gguf&packageName=" + AppStore.PackageName, query);
+                    Assert.Equal("http://127.0.0.1/signed/small.gguf", source.GetModelUrl());
+                    Assert.Equal(1, infoCalls);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("DEEPSEEKDEPLOY_DOWNLOADS_URL", null);
+                }
+            }
         }
 
         [Fact]
