@@ -156,10 +156,10 @@ namespace AiHub
             {
                 try
                 {
-                    r_tags.Clear();
                     var tags = await r_ollamaService.GetTagsAsync();
                     using (await r_updateSyncLock.LockAsync())
                     {
+                        r_tags.Clear();
                         r_tags.AddRange(tags);
                         foreach (var item in this.Models)
                         {
@@ -171,7 +171,10 @@ namespace AiHub
             }
             else
             {
-                r_tags.Clear();
+                using (await r_updateSyncLock.LockAsync())
+                {
+                    r_tags.Clear();
+                }
             }
         }
 
@@ -1025,6 +1028,7 @@ namespace AiHub
 
             using (var reqMsg = await AiHubFactory.HttpClient.GetAsync(ctx.DownloadSource.GetModelfileUrl(), ctx.CancellationToken))
             {
+                reqMsg.EnsureSuccessStatusCode();
                 ctx.Modelfile = await reqMsg.Content.ReadAsStringAsync();
                 OnMessageNotify(r_analysis_string, string.Empty, new Dictionary<string, object> {
                     { "A_Type", "Pull" },
@@ -1160,7 +1164,7 @@ namespace AiHub
                     { "A_FileType", "Model" },
                     { "A_ModelName", ctx.ModelName },
                 });
-                OnMessageNotify("error", $"{ctx.ModelName} deployment completed");
+                OnMessageNotify("info", $"{ctx.ModelName} deployment completed");
                 ctx.Model.State = ModelPullState.Deployed;
             }
             else

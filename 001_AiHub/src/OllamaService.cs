@@ -98,25 +98,35 @@ public class OllamaService
     }
 
     /// <summary>
-    /// The cached process is returned even if it has exited before the Exited handler has run.
+    /// A cached process that has exited is dropped, whether or not an Exited handler watches it.
     /// </summary>
     private Process GetChatboxProcess()
     {
         if (_ollamaProcess != null)
         {
-            return _ollamaProcess;
+            if (_ollamaProcess.HasExited == false)
+            {
+                return _ollamaProcess;
+            }
+            _ollamaProcess = null;
         }
 
         var processes = Process.GetProcessesByName(_ollamaProcessName);
         foreach (var p in processes)
         {
-            // Reading MainModule can throw for processes of other users or bitness, and that
-            // exception is not caught here.
-            var dir = Path.GetDirectoryName(p.MainModule.FileName);
-            if (string.Equals(dir, OllamaDir, StringComparison.OrdinalIgnoreCase))
+            // Reading MainModule can throw for processes of other users or bitness; those are
+            // not ours and are skipped.
+            try
             {
-                this._ollamaProcess = p;
-                break;
+                var dir = Path.GetDirectoryName(p.MainModule.FileName);
+                if (string.Equals(dir, OllamaDir, StringComparison.OrdinalIgnoreCase))
+                {
+                    this._ollamaProcess = p;
+                    break;
+                }
+            }
+            catch (Exception ex) when (ex is Win32Exception || ex is InvalidOperationException)
+            {
             }
         }
         return this._ollamaProcess;
@@ -168,12 +178,16 @@ public class OllamaService
             };
 
             // 2. 启动进程并获取输出
-            var ollamaProcess = new Process { StartInfo = startInfo };
-            // The command blocks until ollama exits, with no timeout.
+            using var ollamaProcess = new Process { StartInfo = startInfo };
+            // A command that has not exited within 10 seconds is killed and gives no version.
             ollamaProcess.Start();
 
             // 3. 读取输出结果
-            ollamaProcess.WaitForExit(); // 等待进程结束
+            if (ollamaProcess.WaitForExit(10000) == false) // 等待进程结束
+            {
+                ollamaProcess.Kill();
+                return string.Empty;
+            }
 
             if (ollamaProcess.ExitCode == 0)
             {
@@ -325,11 +339,18 @@ public class OllamaService
             var processes = Process.GetProcessesByName(this._ollamaProcessName);
             foreach (var p in processes)
             {
-                var dir = Path.GetDirectoryName(p.MainModule.FileName);
-                if (string.Equals(dir, OllamaDir, StringComparison.OrdinalIgnoreCase))
+                // A process whose module can't be read is skipped, so the rest are still killed.
+                try
                 {
-                    p.Kill();
-                    p.WaitForExit(5000);
+                    var dir = Path.GetDirectoryName(p.MainModule.FileName);
+                    if (string.Equals(dir, OllamaDir, StringComparison.OrdinalIgnoreCase))
+                    {
+                        p.Kill();
+                        p.WaitForExit(5000);
+                    }
+                }
+                catch (Exception ex) when (ex is Win32Exception || ex is InvalidOperationException)
+                {
                 }
             }
         }
@@ -386,7 +407,7 @@ public class OllamaService
         using var reqMsg = new HttpRequestMessage(HttpMethod.Post, GetApiUri("api/create"));
         using var reqContent = new StringContent(json, this.Encoding, "application/json");
         reqMsg.Content = reqContent;
-        using var resMsg = http.SendAsync(reqMsg).GetAwaiter().GetResult();
+        using var resMsg = http.SendAsync(reqMsg, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();
         using var resStream = resMsg.Content.ReadAsStreamAsync().GetAwaiter().GetResult();
         using var reader = new StreamReader(resStream);
         while (true)

@@ -10,10 +10,11 @@ internal static class ConfigDownloadHelper
 {
     /// <summary>
     /// Up to retryCount attempts with a 1-second pause between them. A retryCount of zero or less
-    /// throws at once, and the last error is not kept.
+    /// throws at once; the last error is kept as the inner exception.
     /// </summary>
     public static async Task<T> DownloadAsync<T>(string url, int retryCount = 3)
     {
+        Exception lastError = null;
         for (int i = 0; i < retryCount; ++i)
         {
             try
@@ -22,12 +23,16 @@ internal static class ConfigDownloadHelper
                 var json = await AiHubFactory.HttpClient.GetStringAsync(downloadUrl);
                 return JsonConvert.DeserializeObject<T>(json);
             }
-            catch
+            catch (Exception ex)
             {
-                await Task.Delay(1000);
+                lastError = ex;
+                if (i < retryCount - 1)
+                {
+                    await Task.Delay(1000);
+                }
             }
         }
-        throw new Exception("Configuration file download failed");
+        throw new Exception("Configuration file download failed", lastError);
     }
 
     private static async Task<string> GetDownloadUrl(string url)

@@ -136,5 +136,38 @@ namespace DeepSeekDeploy.Tests.AiHub
                 }
             }
         }
+
+        [Fact]
+        public async Task APieceAnsweredWithAnErrorPageFailsWithoutWritingIt()
+        {
+            using (var server = new LocalHttpServer(async ctx =>
+            {
+                if (ctx.Request.Headers["Range"] == "bytes=0-0")
+                {
+                    await ServeAsync(ctx, true, 0, n => { });
+                    return;
+                }
+                ctx.Response.StatusCode = 500;
+                await LocalHttpServer.WriteAsync(ctx, "{\"error\":\"internal server error\"}");
+            }))
+            {
+                var dir = NewDir();
+                var path = Path.Combine(dir, "model.gguf");
+                try
+                {
+                    using (var task = await AiHubFactory.DefaultFileDownloader.CreateDownloadTaskAsync(new FileDownloadParams { DownloadUrl = server.BaseUrl + "model.gguf", Dir = dir, FileName = "model.gguf" }))
+                    {
+                        await task.StartAsync();
+                        Assert.Equal(DownloadTaskState.Error, task.State);
+                    }
+                    var temp = await AiHubFactory.DefaultFileDownloader.GetDownloadTempFileAsync(path);
+                    Assert.All(temp.PartialFileInfos, p => Assert.Equal(p.From, p.Position));
+                }
+                finally
+                {
+                    try { Directory.Delete(dir, true); } catch { }
+                }
+            }
+        }
     }
 }

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using AiHub;
 using Xunit;
@@ -74,6 +77,69 @@ namespace DeepSeekDeploy.Tests.AiHub
             Assert.Equal(string.Empty, service.GetOllamaVersion());
             Assert.Throws<FileNotFoundException>(() => service.StartService());
             Assert.False(service.IsRuning);
+        }
+
+        [Fact]
+        public void CreateYieldsEachStatusLineWhileTheServerIsStillWorking()
+        {
+            bool lastSent = false;
+            var firstRead = new TaskCompletionSource<bool>();
+            using (var server = new LocalHttpServer(async ctx =>
+            {
+                ctx.Response.SendChunked = true;
+                var first = Encoding.UTF8.GetBytes("{\"status\":\"parsing GGUF\"}\n");
+                await ctx.Response.OutputStream.WriteAsync(first, 0, first.Length);
+                await ctx.Response.OutputStream.FlushAsync();
+                await Task.WhenAny(firstRead.Task, Task.Delay(10000));
+                lastSent = true;
+                var last = Encoding.UTF8.GetBytes("{\"status\":\"success\"}\n");
+                await ctx.Response.OutputStream.WriteAsync(last, 0, last.Length);
+            }))
+            {
+                var service = new OllamaService();
+                service.StartConfig.OLLAMA_HOST = new Uri(server.BaseUrl).Authority;
+                var seen = new List<string>();
+                foreach (var result in service.Create(new OllamaCreateParams { Model = "m1" }))
+                {
+                    seen.Add(result.Status + (lastSent ? " after the last line was sent" : ""));
+                    firstRead.TrySetResult(true);
+                }
+                Assert.Equal(new[] { "parsing GGUF", "success after the last line was sent" }, seen);
+            }
+        }
+
+        [Fact]
+        public void IsRuningTurnsFalseOnceAFoundOrStartedServerExits()
+        {
+            var service = new OllamaService { OllamaDir = CopyStandIn(), ModelsDir = Path.Combine(Path.GetTempPath(), "aihub-models-" + Guid.NewGuid().ToString("N")) };
+            try
+            {
+                // A server started elsewhere from OllamaDir is found by the process scan.
+                var info = new ProcessStartInfo(Path.Combine(service.OllamaDir, "ollama.exe"), "serve") { UseShellExecute = false };
+                info.EnvironmentVariables["OLLAMA_HOST"] = "127.0.0.1:" + OllamaStandIn.FreePort();
+                info.EnvironmentVariables["OLLAMA_MODELS"] = service.ModelsDir;
+                using (var found = Process.Start(info))
+                {
+                    Assert.True(SpinWait.SpinUntil(() => service.IsRuning, 10000));
+                    found.Kill();
+                    found.WaitForExit();
+                }
+                Assert.False(service.IsRuning);
+
+                // Another server holds the port, so the started one exits while the wait is answered.
+                using (var other = new OllamaStandIn())
+                {
+                    service.StartConfig.OLLAMA_HOST = other.Host;
+                    service.StartService();
+                    Assert.True(SpinWait.SpinUntil(() => !service.IsRuning, 10000));
+                }
+            }
+            finally
+            {
+                service.StopService();
+                try { Directory.Delete(service.OllamaDir, true); } catch { }
+                try { Directory.Delete(service.ModelsDir, true); } catch { }
+            }
         }
     }
 }
