@@ -1,3 +1,4 @@
+using Microsoft.Data.Sqlite;
 using Torlavex.AI.RAG.Sqlite;
 
 namespace Torlavex.AI.RAG
@@ -6,9 +7,8 @@ namespace Torlavex.AI.RAG
     {
         public static IRAGService CreateSqliteRAGService(this RAGFactory factory, string dbFilePath)
         {
-            // The path goes into the connection string unquoted, so a path containing ';' breaks
-            // parsing.
-            return new RAGService_Sqlite { ConnectionString = $"Data Source={dbFilePath}" };
+            // The builder quotes the path, so a path containing ';' or '=' stays one value.
+            return new RAGService_Sqlite { ConnectionString = new SqliteConnectionStringBuilder { DataSource = dbFilePath }.ToString() };
         }
     }
 }

@@ -149,8 +149,17 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
 
             // The sqlite-vec extension is loaded on every new connection, because an extension
             // belongs to the connection it was loaded on and vec0 tables cannot be used without
-            // it. The path is resolved next to the entry assembly, under ext/vec0.dll.
-            LoadVecExt(connection);
+            // it. The path is resolved next to the entry assembly, under ext/vec0.dll. A connection
+            // whose load fails is disposed before the error goes on.
+            try
+            {
+                LoadVecExt(connection);
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
             return connection;
         }
 
@@ -474,7 +483,8 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
                     // Dapper runs the insert once per element of the sequence, and it does so
                     // outside any transaction. If an embedding call or an insert fails partway,
                     // the rows already written stay in the vector table while the doc is marked
-                    // Failed. Running the embedding again adds new rows next to the old ones.
+                    // Failed. Running the embedding again first deletes the doc's old rows.
+                    await conn.ExecuteAsync(EntityEx.ToDeleteSql<EmbedVec>("doc_id = @doc_id", repository.EmbedName), new { doc_id = doc.Id });
                     await conn.ExecuteAsync(sql, insertVecParams);
 
                     doc.Status = DocStatus.Completed;

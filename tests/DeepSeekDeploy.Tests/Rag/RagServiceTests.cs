@@ -79,6 +79,8 @@ namespace DeepSeekDeploy.Tests.Rag
                 await service.DocEmbeddingAsync(doc.Id, (id, status) => statuses.Add(status));
                 Assert.Equal(new[] { DocStatus.Embedding, DocStatus.Completed }, statuses.ToArray());
                 Assert.Equal(DocStatus.Completed, (await service.GetDocsAsync(repository.Id)).Single().Status);
+                // Embedding it again replaces its vector rows.
+                await service.DocEmbeddingAsync(doc.Id);
 
                 string table = "\"" + repository.EmbedName + "\"";
                 using (var conn = await ((RAGService_Sqlite)service).GetConnectionAsync())
