@@ -11,7 +11,7 @@ namespace DeepSeekDeploy.Controls.Additive
 
         /// <summary>
         /// Only a change to true acts. Because the flag is reset to false, the next true is a
-        /// change again and clears focus again.
+        /// change again and clears focus again. The reset keeps a binding on the flag.
         /// </summary>
         private static void OnClearFocusChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -25,7 +25,7 @@ namespace DeepSeekDeploy.Controls.Additive
                 Keyboard.ClearFocus();
 
                 // 重置标志避免重复触发
-                element.SetValue(ClearFocusProperty, false);
+                element.SetCurrentValue(ClearFocusProperty, false);
             }
         }
 

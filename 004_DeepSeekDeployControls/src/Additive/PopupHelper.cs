@@ -66,8 +66,15 @@ public static class PopupHelper
             double contentHeight = popup.Child?.RenderSize.Height ?? 0;
             // 获取ComboBox在屏幕中的位置
             var comboBoxPosition = comboBox.PointToScreen(new Point(0, comboBox.ActualHeight));
-            // 计算ComboBox下方剩余空间（工作区高度 - ComboBox底部）
-            double topSpace = SystemParameters.WorkArea.Height- comboBoxPosition.Y;
+            // PointToScreen gives device pixels and the work area is in DIPs, so the point is
+            // scaled first.
+            var source = PresentationSource.FromVisual(comboBox);
+            if (source?.CompositionTarget != null)
+            {
+                comboBoxPosition = source.CompositionTarget.TransformFromDevice.Transform(comboBoxPosition);
+            }
+            // 计算ComboBox下方剩余空间（工作区底边 - ComboBox底部）
+            double topSpace = SystemParameters.WorkArea.Bottom - comboBoxPosition.Y;
 
             // 动态设置下拉方向
             if (topSpace < contentHeight + 10) // 预留10px安全距离

@@ -31,6 +31,11 @@ namespace DeepSeekDeploy.Controls.Models
         public ICommand AgentChangedCommand { get; }
         public ICommand AddAgentCommand { get; }
 
+        /// <summary>
+        /// Set when AgentList.json exists but could not be read; the file is then not overwritten.
+        /// </summary>
+        private bool _agentFileUnreadable;
+
         private ObservableCollection<AgentItem> agents;
         public ObservableCollection<AgentItem> Agents
         {
@@ -119,6 +124,7 @@ namespace DeepSeekDeploy.Controls.Models
             catch (Exception ex)
             {
                 // 记录错误但不影响程序运行
+                _agentFileUnreadable = true;
                 System.Diagnostics.Debug.WriteLine($"加载Agent列表失败: {ex.Message}");
             }
         }
@@ -141,6 +147,11 @@ namespace DeepSeekDeploy.Controls.Models
                 // 保存新的Agent列表到本地
                 try
                 {
+                    // A file that could not be read keeps the agents saved in it.
+                    if (_agentFileUnreadable)
+                    {
+                        throw new IOException("AgentList.json could not be read and is kept as it is.");
+                    }
                     string dataDir = AppManager.Current.DataManager.DataDir;
                     string agentDir = Path.Combine(dataDir, "Agent");
                     
@@ -159,8 +170,9 @@ namespace DeepSeekDeploy.Controls.Models
                 }
                 catch (Exception ex)
                 {
-                    // 记录错误但不影响用户体验
+                    // The user is told that the agent is not kept after a restart.
                     System.Diagnostics.Debug.WriteLine($"保存Agent列表到本地失败: {ex.Message}");
+                    Toast.ToastView.Show($"保存Agent列表到本地失败: {ex.Message}");
                 }
             }
 

@@ -305,12 +305,14 @@ namespace DeepSeekDeploy.Controls.Models
         /// <summary>
         /// FileMessage is rebuilt from the files that remain, reading each one again, because the
         /// text is stored as one joined string and a single file's part cannot be cut out of it.
+        /// The files are read from a copy of the list, which another upload or removal may change
+        /// meanwhile.
         /// </summary>
         public async void RemoveFileMethod(string model)
         {
             UploadedFiles.Remove(model);
             StringBuilder sb = new StringBuilder();
-            foreach (string path in UploadedFiles)
+            foreach (string path in UploadedFiles.ToList())
             {
                 string content = await ReadFileToTxt(path);
                 if (!string.IsNullOrEmpty(content))

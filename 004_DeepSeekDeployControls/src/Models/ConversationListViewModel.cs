@@ -342,6 +342,7 @@ namespace DeepSeekDeploy.Controls.Models
                     else
                     {
                         SelectConversation = item;
+                        Switchover = true;
                         await GetIdAllDataList(SelectConversation);
                     }
                 }
@@ -522,19 +523,25 @@ namespace DeepSeekDeploy.Controls.Models
         {
             var leftVM = SimpleIoc.Default.GetInstance<AppLeftViewModel>();
             var rightVM = SimpleIoc.Default.GetInstance<AppRightViewModel>();
-            // Sets the loading flag and closes any open send mode before loading. On the early
-            // false returns below, IsDataloading stays true.
+            // Sets the loading flag and closes any open send mode before loading. The early false
+            // returns below clear it again.
             rightVM.IsDataloading = true;
             rightVM.SendModel?.CloseSelectedMode();
 
             var _DataDb = await DataDBCurd.GetItemMessageAsync(conversation.Id);
             if (_DataDb == null)
+            {
+                rightVM.IsDataloading = false;
                 return false;
+            }
 
             var listData = await Singleton<ZipByteHelper>.Instance.DecompressAndDeserializeAsync<ObservableCollection<GatherSourceModel>>(_DataDb.Content);
             //这里的datas是传过来的 新的list集合
             if (listData == null)
+            {
+                rightVM.IsDataloading = false;
                 return false;
+            }
 
             // Replaced in place because GatherSources is shared and synchronized through
             // EnableCollectionSynchronization.

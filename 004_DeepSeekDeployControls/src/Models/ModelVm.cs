@@ -133,12 +133,11 @@ namespace DeepSeekDeploy.Controls.Models
         {
             try
             {
-                // Each delete throws if its folder is missing. The shared catch then skips the
-                // remaining folders, so a missing download folder leaves the others in place.
-                Directory.Delete(Manager.DownloadDir, true);
-                Directory.Delete(Manager.ModelsDir, true);
-                Directory.Delete(Manager.ServiceDir, true);
-                Directory.Delete(Manager.ChatClientDir, true);
+                // A missing folder is skipped, so the others are still deleted.
+                if (Directory.Exists(Manager.DownloadDir)) Directory.Delete(Manager.DownloadDir, true);
+                if (Directory.Exists(Manager.ModelsDir)) Directory.Delete(Manager.ModelsDir, true);
+                if (Directory.Exists(Manager.ServiceDir)) Directory.Delete(Manager.ServiceDir, true);
+                if (Directory.Exists(Manager.ChatClientDir)) Directory.Delete(Manager.ChatClientDir, true);
             }
             catch { }
         }

@@ -56,9 +56,16 @@ namespace DeepSeekDeploy.Controls.Models
             SendModel.RefreshList();
             SendModel.RefreshListItem();
 
-            // Must be set before InitMethd, which dereferences it.
+            // Must be set before InitMethd, which dereferences it. A failed start of the store is
+            // caught here, since nothing could catch it from this async void handler.
             RAGService = SimpleIoc.Default.GetInstance<IRAGService>();
-            await InitMethd();
+            try
+            {
+                await InitMethd();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private IRAGService RAGService { get; set; }
@@ -66,8 +73,7 @@ namespace DeepSeekDeploy.Controls.Models
         {
             await RAGService.InitAsync();
             // The service is handed to AiManager only after InitAsync succeeds. If InitAsync
-            // throws, the exception surfaces from this async void handler and the handoff is
-            // skipped.
+            // throws, the handoff is skipped.
             AiManager.Instance.RAGService = RAGService;
         }
     }

@@ -211,9 +211,7 @@ namespace DeepSeekDeploy.Controls.Models
             set
             {
                 sendMessageBox = value;
-                // Raises "IsOutput" rather than "SendMessageBox", so bindings to SendMessageBox
-                // are not told of the change.
-                RaisePropertyChanged("IsOutput");
+                RaisePropertyChanged("SendMessageBox");
             }
         }
 
@@ -340,9 +338,8 @@ namespace DeepSeekDeploy.Controls.Models
             LoadedRepositories();
         }
         /// <summary>
-        /// async void: the rethrow in the catch goes to the synchronization context, not to the
-        /// caller. The "-1" item is added on both paths, so a "no repository" choice is always
-        /// offered.
+        /// async void: a failure is not rethrown, since nothing could catch it. The "-1" item is
+        /// added on both paths, once, so a "no repository" choice is always offered.
         /// </summary>
         public async void LoadedRepositories()
         {
@@ -362,10 +359,12 @@ namespace DeepSeekDeploy.Controls.Models
             }
             catch (Exception)
             {
-                Repositorys.Add(new Repository() { Name = "不关联知识库", Id = "-1" });
+                if (!Repositorys.Any(x => x.Id.Equals("-1")))
+                {
+                    Repositorys.Add(new Repository() { Name = "不关联知识库", Id = "-1" });
+                }
                 Repository = Repositorys.FirstOrDefault(x => x.Id.Equals("-1"));
                 RaisePropertyChanged("Repositorys");
-                throw;
             }
         }
 
@@ -430,6 +429,7 @@ namespace DeepSeekDeploy.Controls.Models
         public async void SendMethod()
         {
             AnalysisReportHelper.Report_ChatOperation("发送");
+            ChatMessage ragItem = null;
             try
             {
                 GatherSourceModel item;
@@ -512,7 +512,6 @@ namespace DeepSeekDeploy.Controls.Models
                 ChatMessage User = AiManager.Instance.GetUserMessages(SendMessage);
                 AiManager.Instance.chatMessages.Add(User);
                 IsOutput = false;
-                ChatMessage ragItem = null;
                 if (AiManager.Instance.Repository != null && AiManager.Instance.RAGService != null)
                 {
                     // RAG context is added to the history only for this request and taken out
@@ -555,10 +554,6 @@ namespace DeepSeekDeploy.Controls.Models
                         AiManager.Instance.chatMessages,
                         ReceiveData, SucceedMethod);
                 }
-                // Not reached when an exception is thrown, so after a failure the RAG message
-                // stays in chatMessages.
-                if (ragItem != null)
-                    AiManager.Instance.chatMessages.Remove(ragItem);
             }
             catch (Exception ex)
             {
@@ -566,6 +561,9 @@ namespace DeepSeekDeploy.Controls.Models
             }
             finally
             {
+                // The RAG message leaves chatMessages after a failure too.
+                if (ragItem != null)
+                    AiManager.Instance.chatMessages.Remove(ragItem);
                 // Resets the streaming buffer and think-mode flags, and re-enables input, whether
                 // the send succeeded, failed or returned early.
                 ClearTemDataValue();
@@ -577,10 +575,11 @@ namespace DeepSeekDeploy.Controls.Models
         public async void RemoveFileMethod(string model)
         {
             // The combined file text is rebuilt from the remaining files, because the text of one
-            // file cannot be told apart inside FileMessage.
+            // file cannot be told apart inside FileMessage. A copy of the list is read, since
+            // another upload or removal may change it meanwhile.
             UploadedFiles.Remove(model);
             StringBuilder sb = new StringBuilder();
-            foreach (var path in UploadedFiles)
+            foreach (var path in UploadedFiles.ToList())
             {
                 string msg = await ReadFileToTxt(path);
                 if (!string.IsNullOrEmpty(msg))

@@ -21,9 +21,12 @@ namespace DeepSeekDeploy.Controls.Views
             InitializeComponent();
 
             // Removing before adding keeps the static event from holding two subscriptions of this
-            // handler if the constructor runs more than once on the same instance.
+            // handler if the constructor runs more than once on the same instance. The handler
+            // leaves the event while the view is unloaded and comes back when it loads again.
             Events.IsSmallModeAction -= IsSmallModeHandler;
             Events.IsSmallModeAction += IsSmallModeHandler;
+            Loaded += (s, e) => { Events.IsSmallModeAction -= IsSmallModeHandler; Events.IsSmallModeAction += IsSmallModeHandler; };
+            Unloaded += (s, e) => Events.IsSmallModeAction -= IsSmallModeHandler;
         }
 
         /// <summary>

@@ -94,15 +94,16 @@ namespace Modules.Helpers
                     string configJson1 = File.ReadAllText(configFilePath);
                     JObject config = JsonConvert.DeserializeObject<JObject>(configJson1);
                     // Only settings.ollamaModel is overwritten. Any error, such as a missing
-                    // settings node, is swallowed and the client is not opened.
+                    // settings node, is shown and the client is not opened.
                     config["settings"]["ollamaModel"] = openModel.Info.Name;
 
                     File.WriteAllText(configFilePath, JsonConvert.SerializeObject(config));
                 });
                 ModelVm.Instance.Manager.OpenChatClient();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DeepSeekDeploy.Controls.Toast.ToastView.Show("打开聊天客户端失败：" + ex.Message, DeepSeekDeploy.Controls.Enums.ToastIcons.Error);
             }
         }
     }

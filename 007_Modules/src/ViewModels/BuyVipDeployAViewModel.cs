@@ -71,8 +71,8 @@ public class BuyVipDeployAViewModel : LoadQrcodeBase
     private decimal orgPrice = 59m;
 
     /// <summary>
-    /// The timer is static and shared by every instance, so each new view model adds one more Tick
-    /// handler and the count of handlers grows with each window created.
+    /// The timer is static and shared by every instance; each view model's Tick handler is removed
+    /// when its window closes.
     /// </summary>
     private static readonly DispatcherTimer _dispatcherTimer = new(DispatcherPriority.Render) { Interval = TimeSpan.FromMilliseconds(41) };
 
@@ -118,8 +118,6 @@ public class BuyVipDeployAViewModel : LoadQrcodeBase
 
     public BuyVipDeployAViewModel()
     {
-        // The handler is never removed, so the static timer keeps this instance reachable and
-        // keeps updating it after its window closes.
         _dispatcherTimer.Tick += new EventHandler(_dispatcherTimer_Tick);
         _dispatcherTimer.Start();
     }
@@ -188,6 +186,7 @@ public class BuyVipDeployAViewModel : LoadQrcodeBase
     private void LoadedCommandHandler(Window window)
     {
         this.Window = window;
+        window.Closed += (s, e) => _dispatcherTimer.Tick -= _dispatcherTimer_Tick;
     }
 
     /// <summary>

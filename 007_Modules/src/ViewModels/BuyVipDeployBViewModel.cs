@@ -187,6 +187,8 @@ public class BuyVipDeployBViewModel : LoadQrcodeBase
     private void LoadedCommandHandler(Window window)
     {
         this.Window = window;
+        // The static timer lets go of this view model when its window closes.
+        window.Closed += (s, e) => _dispatcherTimer.Tick -= _dispatcherTimer_Tick;
     }
 
     /// <summary>

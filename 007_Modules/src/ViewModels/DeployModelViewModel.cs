@@ -75,9 +75,17 @@ namespace Modules.ViewModels
             }
 
             // Progress events drive both the button text and the state of
-            // ModelVm.Instance.CurrentModelItem.
+            // ModelVm.Instance.CurrentModelItem. Only the latest loaded view model listens, and it
+            // goes on listening after its dialog closes, so the item's state stays current.
+            if (s_progressListener != null)
+            {
+                ModelVm.Instance.ProgressCallback.PropertyChanged -= s_progressListener.ProgressCallback_PropertyChanged;
+            }
+            s_progressListener = this;
             ModelVm.Instance.ProgressCallback.PropertyChanged += ProgressCallback_PropertyChanged;
         }
+
+        private static DeployModelViewModel s_progressListener;
 
         private void ProgressCallback_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -298,8 +306,9 @@ namespace Modules.ViewModels
         private void GroupChanged(SelectionChangedEventArgs args)
         {
 
-            // This reads the first newly selected item. The event must add at least one item, or
-            // the index throws.
+            // This reads the first newly selected item. An event with nothing added, as when the
+            // group list is replaced or the selection set to null, changes nothing.
+            if (args.AddedItems.Count == 0) return;
             var group = args.AddedItems[0] as string;
             if (group == null || group == "全部")
             {

@@ -54,8 +54,10 @@ namespace Modules.ViewModels
         private async Task LoadedAsync(Window window)
         {
             AnalysisReportHelper.Report_OpenDownloadDialog();
-            // Close needs this window, so it must be stored before any progress runs.
+            // Close needs this window, so it must be stored before any progress runs. A close from
+            // the title bar counts as closed too.
             downloadProgressView = window;
+            window.Closed += (s, e) => isClosed = true;
 
             // Each test group gets a different pace for both phases. A user in no group sees no
             // progress and can only close the dialog.

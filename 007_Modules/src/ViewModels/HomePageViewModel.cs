@@ -56,7 +56,10 @@ namespace Modules.ViewModels
             _window = window;
             await ModelVm.Instance.UpdateModelsAsync();
 
+            // Removed first, so a second Loaded does not handle each change twice.
+            AppManager.Current.Account.UserChanged -= User_Changed;
             AppManager.Current.Account.UserChanged += User_Changed;
+            ModelVm.Instance.ProgressCallback.PropertyChanged -= ProgressCallback_PropertyChanged;
             ModelVm.Instance.ProgressCallback.PropertyChanged += ProgressCallback_PropertyChanged;
             // This runs the handler once with null arguments to apply the current account's state
             // at startup.
@@ -233,7 +236,8 @@ namespace Modules.ViewModels
               else if(DownloadState == DownloadState.NotDownloaded)
               {
                     // CurrentModelItem comes from GetRecommendedModel or the model dialog. It is
-                    // null if no model name matched there.
+                    // null if no model name matched there, and then nothing is deployed.
+                    if (ModelVm.Instance.CurrentModelItem == null) return;
                     AnalysisReportHelper.Report_ModelDownloadCount(ModelVm.Instance.CurrentModelItem.Info.Name);
                   await StartDepoly(ModelVm.Instance.CurrentModelItem);
               }
@@ -400,6 +404,11 @@ namespace Modules.ViewModels
                         {
                             AppManager.Current.Analysis.SendExceptionEvent(ex);
                             DownloadState = DownloadState.NotDownloaded;
+                            // A deploy the user cancelled (its name is cleared) is not tried again.
+                            if (string.IsNullOrEmpty(currentModelName))
+                            {
+                                break;
+                            }
                             ToastView.Show("部署失败：" + ex.Message, DeepSeekDeploy.Controls.Enums.ToastIcons.Error);
                             continue;
                         }

@@ -122,8 +122,9 @@ namespace Modules.ViewModels
         [RelayCommand]
         private void GroupChanged(SelectionChangedEventArgs args)
         {
-            // Only the first added item is read; this throws if the event arrives with nothing
-            // added.
+            // Only the first added item is read; an event with nothing added, as when the
+            // selection is cleared, changes nothing.
+            if (args.AddedItems.Count == 0) return;
             var groupName = args.AddedItems[0] as string;
             if(groupName == null || groupName == "全部"){
                 Models = GetRecommendModels(size);
@@ -179,10 +180,9 @@ namespace Modules.ViewModels
             var models = DeepSeekDeploy.Controls.Models.ModelVm.Instance.Manager.Models.Where(m => m.Info.Size > size);
 
             var resultModels = recommendModels.Concat(models);
-            ModelItem mostModel = resultModels.FirstOrDefault();
-            // FirstOrDefault is null when no model fits and the manager list is empty of larger
-            // ones too; with no model under the limit, the first larger model gets the flag
-            // instead.
+            // The largest model that fits gets the flag, whatever its group; with no model under
+            // the limit, the first larger model gets it instead.
+            ModelItem mostModel = recommendModels.OrderByDescending(m => m.Info.Size).FirstOrDefault() ?? resultModels.FirstOrDefault();
             mostModel.IsMostRecommend = true;
             // The deferred query runs again here, in the same order as the one read above.
             return new ObservableCollection<ModelItem>(resultModels);

@@ -32,7 +32,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
 {
     /// <summary>
     /// Assigned only at the end of LoadedAsync, so OpenOtherModelWindow run before loading finishes
-    /// dereferences null here.
+    /// finds null here and skips the refresh.
     /// </summary>
     public SendUserMessageViewModel SendModel;
 
@@ -178,7 +178,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
     {
         AnalysisReportHelper.Report_DownloadOtherModel();
         await Dialog.Show<DeployModelView>().GetResultAsync<ModelItem>();
-        SendModel.RefreshList();
+        SendModel?.RefreshList();
     }
 
     public ICommand LoadedCommand { get; set; }
@@ -199,7 +199,15 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
         SendModel.RefreshList();
         SendModel.RefreshListItem();
         RAGService = SimpleIoc.Default.GetInstance<IRAGService>();
-        await InitMethd();
+        // A failed start of the store is caught here, since nothing could catch it from this async
+        // void handler.
+        try
+        {
+            await InitMethd();
+        }
+        catch (Exception)
+        {
+        }
     }
 
     /// <summary>

@@ -169,12 +169,19 @@ namespace DeepSeekDeploy.Controls.Models.Rag
                     Repositories.Remove(repository);
                     RaisePropertyChanged(nameof(Repositories));
                     DeepSeekDeploy.Event.Events.RefreshRagAction?.Invoke(true);
-                    // When the last knowledge base is deleted the setter ignores null, so the
-                    // removed one stays selected.
+                    // The setter ignores null, so when the last knowledge base is deleted the
+                    // selection and its documents are cleared here; then the list is reloaded.
                     if (Repositories.Count > 0)
                     {
                         Repository = Repositories.FirstOrDefault();
                     }
+                    else
+                    {
+                        _Repository = null;
+                        RaisePropertyChanged(nameof(Repository));
+                        Docs.Clear();
+                    }
+                    await DocListMethod();
                 }
                 catch (Exception e)
                 {
@@ -223,14 +230,12 @@ namespace DeepSeekDeploy.Controls.Models.Rag
 
                 }
                 // Once embedded the entry leaves RagDocs so the same id may be queued again later.
-                // Removal is by the Docs instance, so it only works when RagDocs holds that same
-                // object.
+                // Removal is by id, since RagDocs may hold another instance than Docs.
                 if (docStatus == DocStatus.Vectorized)
                 {
-                    bool exist = RagDocs.Any(w => w.Id == ID);
-                    if (exist)
+                    lock (RagDocs)
                     {
-                        RagDocs.Remove(doc);
+                        RagDocs.RemoveAll(w => w.Id == ID);
                     }
                 }
             }
@@ -272,7 +277,10 @@ namespace DeepSeekDeploy.Controls.Models.Rag
             var items = await RAGService.GetRepositories();
             // Cleared before loading, so documents still in progress from an earlier load get
             // queued again.
-            RagDocs.Clear();
+            lock (RagDocs)
+            {
+                RagDocs.Clear();
+            }
             await Task.Run(async () =>
             {
 
@@ -285,7 +293,7 @@ namespace DeepSeekDeploy.Controls.Models.Rag
                         List<Doc> Vectorizings = docItems.Where(m => m.Status == DocStatus.Vectorizing).ToList();
 
                         // Documents left in the Vectorizing state are queued again; this runs on
-                        // the worker thread, so AddTaskQueue touches RagDocs off the UI thread.
+                        // the worker thread, so AddTaskQueue locks RagDocs.
                         StartDocStatus(Vectorizings);
                     }
                     catch (Exception)
@@ -398,10 +406,10 @@ namespace DeepSeekDeploy.Controls.Models.Rag
                 VectorizerConfigInstance = AiManager.Instance.openAITextVectorizer//使用OpenAI的文本向量化
             };
 
-            // The EmbedName prefix uses "hh", the 12-hour clock, so 1 am and 1 pm give the same
-            // digits; the name is appended after the prefix.
+            // The EmbedName prefix uses "HH", the 24-hour clock; the name is appended after the
+            // prefix.
             RAG.Entities.Repository repository = new RAG.Entities.Repository()
-            { Name = item.Item1, Description = item.Item1, EmbedName = DateTime.Now.ToString("yyyyMMddhhmmss") + "_" + item.Item1, ModelCfg = modelConfig.ToJson() }.Init();
+            { Name = item.Item1, Description = item.Item1, EmbedName = DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + item.Item1, ModelCfg = modelConfig.ToJson() }.Init();
             try
             {
                 await RAGService.AddRepository(repository);
@@ -440,6 +448,12 @@ namespace DeepSeekDeploy.Controls.Models.Rag
                 }
 
                 string docContent = await OpenFileData(path);
+                // A file with no text (over 1 MiB, or empty) is not added.
+                if (string.IsNullOrEmpty(docContent))
+                {
+                    await Singleton<PopupTipHelper>.Instance.ShowCancel(LanguageHelper.ShowMainWindowName, "添加文档失败", "");
+                    return;
+                }
 
                 // Line breaks become spaces and runs of spaces shrink to one. For example,
                 // "a\r\n\r\nb" becomes "a b".
@@ -467,13 +481,14 @@ namespace DeepSeekDeploy.Controls.Models.Rag
                 }
                 Docs.Add(doc);
                 RaisePropertyChanged(nameof(DocsCount));
-                // Counted only after the service has stored the doc; any failure is swallowed by
+                // Counted only after the service has stored the doc; any failure is reported by
                 // the outer catch.
                 Repository.DocCount = Repository.DocCount + 1;
                 AddTaskQueue(doc);
             }
             catch (Exception)
             {
+                await Singleton<PopupTipHelper>.Instance.ShowCancel(LanguageHelper.ShowMainWindowName, "添加文档失败", "");
             }
         }
 
@@ -481,8 +496,7 @@ namespace DeepSeekDeploy.Controls.Models.Rag
         {
 
             FileInfo fileInfo = new FileInfo(path);
-            // Files over 1 MiB (1,048,576 bytes) return empty text, and the doc is still created
-            // with no content.
+            // Files over 1 MiB (1,048,576 bytes) return empty text, which AddFileData refuses.
             if (fileInfo.Length > 1048576)
             {
                 return string.Empty;
@@ -632,19 +646,22 @@ namespace DeepSeekDeploy.Controls.Models.Rag
         /// </summary>
         public void AddTaskQueue(Doc doc)
         {
-            bool isExist = RagDocs.Any(w => w.Id == doc.Id);
-            if (!isExist)
+            lock (RagDocs)
             {
-                RagDocs.Add(doc);
-
-                Queue.EnqueueTask(async () =>
+                bool isExist = RagDocs.Any(w => w.Id == doc.Id);
+                if (!isExist)
                 {
-                    // 实际任务逻辑
-                    await RAGService.DocEmbeddingAsync(doc.Id, (ID, state) =>
+                    RagDocs.Add(doc);
+
+                    Queue.EnqueueTask(async () =>
                     {
-                        UpdateDocState(ID, state);
+                        // 实际任务逻辑
+                        await RAGService.DocEmbeddingAsync(doc.Id, (ID, state) =>
+                        {
+                            UpdateDocState(ID, state);
+                        });
                     });
-                });
+                }
             }
         }
 

@@ -46,7 +46,7 @@ namespace DeepSeekDeploy.Controls.Views.MenuWindow
         public string UserPolicy => "https://www.sampleapps.example/protocol/deploymentTool/protocol_cn.html";
         /// <summary>
         /// Value returns the window stored in _instance and creates one only while that field is
-        /// null.
+        /// null; closing the window clears the field.
         /// </summary>
         internal static Lazy<AboutUsWindow> Instance => new Lazy<AboutUsWindow>(() => _instance ?? (_instance = new AboutUsWindow()));
 
@@ -59,6 +59,7 @@ namespace DeepSeekDeploy.Controls.Views.MenuWindow
             this.Owner = Application.Current.MainWindow;
             //给属性绑定赋值
             this.DataContext = this;
+            this.Closed += (s, e) => _instance = null;
         }
 
 

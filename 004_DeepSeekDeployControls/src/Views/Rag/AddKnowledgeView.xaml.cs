@@ -101,8 +101,9 @@ namespace DeepSeekDeploy.Controls.Views.Rag
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
+                new PopupTipWindow(new PopupTipWindowModel { IsShowConfirm = false, ShowText = "添加文件失败：" + ex.Message }) { Owner = Application.Current.MainWindow }.ShowDialog();
             }
 
 

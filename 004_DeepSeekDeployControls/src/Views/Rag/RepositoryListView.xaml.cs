@@ -148,7 +148,7 @@ namespace DeepSeekDeploy.Controls.Views.Rag
                                     return;
                                 }
                                 
-                                Vm.AddFileData(e.Files[0]);
+                                await Vm.AddFileData(e.Files[0]);
                             }
                         }
                     }
@@ -156,7 +156,10 @@ namespace DeepSeekDeploy.Controls.Views.Rag
 
 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                await PopupTipHelper.Instance.ShowCancel(LanguageHelper.ShowMainWindowName, "添加文档失败：" + ex.Message);
+            }
         }
 
         private bool IsPointInRagListBox(Point e)
