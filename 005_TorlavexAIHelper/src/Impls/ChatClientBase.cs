@@ -288,6 +288,8 @@ namespace Torlavex.AIHelper.Impls
             // disposed; a consumer that abandons it without disposing keeps the client locked.
             lock (ChatLockObject)
             {
+                // The source of the previous request, which ended under this lock, is released.
+                this.CancellationTokenSource?.Dispose();
                 var cts = CancellationTokenSource = new CancellationTokenSource();
                 // The role is always forced to User, whatever the caller set.
                 request.Message.Role = ChatRole.User;

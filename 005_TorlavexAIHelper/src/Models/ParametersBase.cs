@@ -20,9 +20,10 @@ namespace Torlavex.AIHelper.Models
         /// </summary>
         public ParametersBase() : base(StringComparer.OrdinalIgnoreCase)
         {
-            // Records the concrete type name so that CopyAsRealType can re-create the subclass
-            // after a copy into a base-typed instance.
-            this[RealTypeStringKey] = GetType().FullName;
+            // Records the concrete type's assembly-qualified name so that CopyAsRealType can
+            // re-create the subclass, wherever it is declared, after a copy into a base-typed
+            // instance.
+            this[RealTypeStringKey] = GetType().AssemblyQualifiedName;
         }
         /// <summary>
         /// 实际类型的字符串对象。
@@ -165,8 +166,7 @@ namespace Torlavex.AIHelper.Models
         /// <returns>返回和源相同参数的实际类型对象。</returns>
         public virtual ParametersBase CopyAsRealType()
         {
-            // Type.GetType with a plain full name finds only types in the calling assembly or
-            // mscorlib.
+            // The assembly-qualified name lets Type.GetType find types of other assemblies too.
             var p = Activator.CreateInstance(Type.GetType(RealTypeString)) as ParametersBase;
             p.CopyFrom(this);
             return p;

@@ -40,5 +40,16 @@ namespace DeepSeekDeploy.Tests.AIHelper
                 File.Delete(file);
             }
         }
+
+        /// <summary>A config type declared outside the library.</summary>
+        public class LocalQwenConfig : QwenChatClientConfig { }
+
+        [Fact]
+        public void AConfigKeptAsItsBaseTypeBuildsItsRealTypeFromAnotherAssembly()
+        {
+            var stored = new LocalQwenConfig { Url = servers.OpenAiUrl, Model = "qwen-test", ApiKey = "key" }.CopyAs<ChatClientConfig>();
+            var wrapper = AIHelperFactory.Instance.CreateChatClientWrapper(stored);
+            Assert.Equal("You said: hi", string.Concat(wrapper.GetReplyUseStream("hi").Select(p => p.Message.Content)));
+        }
     }
 }

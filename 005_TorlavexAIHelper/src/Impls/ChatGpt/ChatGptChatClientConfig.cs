@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Torlavex.AIHelper.Impls.ChatGpt
 {
     /// <summary>
@@ -24,7 +26,7 @@ namespace Torlavex.AIHelper.Impls.ChatGpt
         /// 正偏差的值意味着该词语更有可能被包含在生成的文本中，而负偏差的值意味着该词语更不可能被包含在生成的文本中。这使得能够有选择地影响生成的文本中特定词语的出现概率。
         /// 比如，如果你设置 { "Apple": 2.0, "Banana": -1.0 }，那么就意味着在生成的文本中，“Apple”更有可能被包含，而“Banana”更少可能被包含。
         /// </summary>
-        public int? LogitBias { get => GetOrDefault<int?>(nameof(LogitBias), null); set => Set(nameof(LogitBias), value); }
+        public Dictionary<string, int>? LogitBias { get => GetOrDefault<Dictionary<string, int>?>(nameof(LogitBias), null); set => Set(nameof(LogitBias), value); }
         /// <summary>
         /// 这个参数设置为真时会返回每个输出token的对数概率，然后将其添加到响应的内容部分。
         /// </summary>
