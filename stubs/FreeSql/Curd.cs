@@ -248,10 +248,17 @@ namespace FreeSql
             return this;
         }
 
-        /// <summary>With no Where every row is deleted; returns rows deleted.</summary>
-        public Task<int> ExecuteAffrowsAsync() =>
+        /// <summary>A raw SQL condition, such as "1=1" to name every row.</summary>
+        public DeleteProvider<T1> Where(string sql)
+        {
+            _where.Add(sql);
+            return this;
+        }
+
+        /// <summary>With no Where nothing is deleted and 0 is returned; else returns rows deleted.</summary>
+        public Task<int> ExecuteAffrowsAsync() => _where.Count == 0 ? Task.FromResult(0) :
             _orm.ExecuteAsync(typeof(T1), _transaction,
-                $"DELETE FROM {SqliteOrm.Q(_table.Name)}" + (_where.Count == 0 ? "" : " WHERE " + string.Join(" AND ", _where)),
+                $"DELETE FROM {SqliteOrm.Q(_table.Name)} WHERE " + string.Join(" AND ", _where),
                 _values, cmd => cmd.ExecuteNonQueryAsync());
     }
 }

@@ -86,13 +86,14 @@ namespace DeepSeekDeploy.DataDB.DataAccess
         }
 
         /// <summary>
-        /// Deletes every row of the table, returning the count removed, or -1 on failure.
+        /// Deletes every row of the table, returning the count removed, or -1 on failure. The
+        /// library runs no delete without a condition, so "1=1" names every row.
         /// </summary>
         public async Task<int> DeleteAllAsync(DbTransaction? transaction = null)
         {
             try
             {
-                int deletedRows = await _context.Delete<T>().WithTransaction(transaction).ExecuteAffrowsAsync();
+                int deletedRows = await _context.Delete<T>().Where("1=1").WithTransaction(transaction).ExecuteAffrowsAsync();
                 return deletedRows;
             }
             catch (Exception ex)
