@@ -158,13 +158,13 @@ namespace Common.Ai
 
         public async Task<ChatMessage> GetRagData(string count)
         {
-            if (RAGService == null)
+            // Without a service or a chosen repository there is no grounding.
+            if (RAGService == null || Repository == null)
                 return null;
 
             var ret = await Task.Run(async () =>
             {
                 // Asks for at most 10 matches for the given text in the current repository.
-                // Repository must be set first.
                 return await RAGService.MatchEmbedAsync((Repository).Id, count, 10);
             });
             // A passage is used only when its similarity is strictly above 0.85. A score of
@@ -281,11 +281,10 @@ namespace Common.Ai
             // HTTPS.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             // A new source is made on every call, so Cancel() on Instance.cts only ever reaches
-            // the reply now being streamed. The token passed in by the caller is not linked to it.
+            // the reply now being streamed. The token passed in by the caller is linked to it.
             Instance.cts = new CancellationTokenSource();
-            // This checks the stored client, but the reply is requested from the chatClient
-            // argument.
-            if (Instance.IChatClient == null)
+            // The client checked is the one the reply is requested from.
+            if (chatClient == null)
             {
                 onMessageReceived?.Invoke("连接模型失败");
                 Instance.SucceedAction?.Invoke(false);
@@ -297,7 +296,7 @@ namespace Common.Ai
                 // sent along with the prompt. Dropping this can push the request past the model's
                 // context size.
                 messages = TrimMessagesToMaxSize(messages);
-                Instance.cts = new CancellationTokenSource();
+                Instance.cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                 var streamingResponse = chatClient.GetStreamingResponseAsync(messages, cancellationToken: Instance.cts.Token);
 
                 Instance.InProduction = true;
