@@ -197,8 +197,8 @@ namespace DeepSeekDeploy.Controls.Models
         /// </summary>
         private void TypesChanged(SelectionChangedEventArgs args)
         {
-            // Assumes exactly one category is newly selected. An event with no added items would
-            // throw here.
+            // Reads the one newly selected category; an event with no added items changes nothing.
+            if (args.AddedItems.Count == 0) return;
             var type = args.AddedItems[0] as string;
             if (type == null || type == "全部")
             {

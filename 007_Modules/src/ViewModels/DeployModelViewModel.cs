@@ -357,10 +357,9 @@ namespace Modules.ViewModels
                 var otherModels = ModelVm.Instance.Manager.Models.Where(m => m.Info.Size > size);
                 var combinedModels = recommendedModels.Concat(otherModels);
 
-                var firstModel = combinedModels.FirstOrDefault();
                 // Models holds at least one item here, so firstModel is never null. It is the
-                // largest fitting model of the first group, or the first oversized model if none
-                // fits.
+                // largest fitting model of any group, or the first oversized model if none fits.
+                var firstModel = recommendedModels.OrderByDescending(m => m.Info.Size).FirstOrDefault() ?? combinedModels.FirstOrDefault();
                 firstModel.IsMostRecommend = true;
 
                 return new ObservableCollection<ModelItem>(combinedModels);
