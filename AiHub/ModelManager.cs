@@ -23,7 +23,7 @@ namespace AiHub
         private readonly string r_analysis_string = "analysis";
         private readonly object r_modelsSyncLock = new object();
         private readonly AsyncLock r_updateSyncLock = new AsyncLock();
-        private readonly List<CllamaTagsModelItem> r_tags = new List<CllamaTagsModelItem>();
+        private readonly List<OllamaTagsModelItem> r_tags = new List<OllamaTagsModelItem>();
         private readonly List<ModelInfo> r_models = new List<ModelInfo>();
         private readonly Dictionary<string, DownloadSourceInfo[]> r_downloadSourceDic = new Dictionary<string, DownloadSourceInfo[]>();
         private readonly List<IDownloadTask> r_downloadTasks = new List<IDownloadTask>();

@@ -429,12 +429,12 @@ public class OllamaService
     /// 查看服务端有哪些模型
     /// </summary>
     /// <returns></returns>
-    public async Task<CllamaTagsModelItem[]> GetTagsAsync()
+    public async Task<OllamaTagsModelItem[]> GetTagsAsync()
     {
         var http = GetHttp();
         var json = await http.GetStringAsync(GetApiUri("api/tags"));
         var ret = this.DeserializeObject<OllamaTagsResult>(json);
         // A missing "models" field yields an empty array instead of null.
-        return ret.Models ?? Array.Empty<CllamaTagsModelItem>();
+        return ret.Models ?? Array.Empty<OllamaTagsModelItem>();
     }
 }

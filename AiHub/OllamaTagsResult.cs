@@ -11,11 +11,11 @@ namespace AiHub;
 public class OllamaTagsResult
 {
     [JsonProperty("models")]
-    public CllamaTagsModelItem[] Models { get; set; }
+    public OllamaTagsModelItem[] Models { get; set; }
 
 }
 
-public class CllamaTagsModelItem
+public class OllamaTagsModelItem
 {
     /// <summary>
     /// llama3.2:latest
@@ -54,10 +54,10 @@ public class CllamaTagsModelItem
     public long Size { get; set; }
 
     [JsonProperty("details")]
-    public CllamaTagsDetailsItem details { get; set; }
+    public OllamaTagsDetailsItem details { get; set; }
 }
 
-public class CllamaTagsDetailsItem
+public class OllamaTagsDetailsItem
 {
     /// <summary>
     /// gguf
