@@ -138,7 +138,7 @@ namespace AiHub
                     return;
                 }
 
-                if (r_ollamaService.IsRuning)
+                if (r_ollamaService.IsRunning)
                 {
                     ServiceInfo.State = ZipInstallState.Runing;
                 }
@@ -526,7 +526,7 @@ namespace AiHub
         {
             await Task.Run(() =>
             {
-                if (!r_ollamaService.IsRuning)
+                if (!r_ollamaService.IsRunning)
                 {
                     r_ollamaService.StartService();
                 }

@@ -65,7 +65,7 @@ public class OllamaService
     /// <summary>
     /// ollama服务是否正在运行
     /// </summary>
-    public bool IsRuning => GetChatboxProcess() != null;
+    public bool IsRunning => GetOllamaProcess() != null;
 
     /// <summary>
     /// ollama是否已安装
@@ -100,7 +100,7 @@ public class OllamaService
     /// <summary>
     /// A cached process that has exited is dropped, whether or not an Exited handler watches it.
     /// </summary>
-    private Process GetChatboxProcess()
+    private Process GetOllamaProcess()
     {
         if (_ollamaProcess != null)
         {
@@ -313,7 +313,7 @@ public class OllamaService
                     }
                 }).Wait();
 
-            // The field is assigned after the wait, so IsRuning falls back to a process scan
+            // The field is assigned after the wait, so IsRunning falls back to a process scan
             // during startup.
             this._ollamaProcess = ollamaProcess;
         }

@@ -37,7 +37,7 @@ namespace DeepSeekDeploy.Tests.AiHub
             {
                 Assert.Equal("0.5.7", service.GetOllamaVersion());
                 service.StartService();
-                Assert.True(service.IsRuning);
+                Assert.True(service.IsRunning);
                 Assert.Empty(await service.GetTagsAsync());
 
                 Directory.CreateDirectory(Path.Combine(service.ModelsDir, "blobs"));
@@ -60,7 +60,7 @@ namespace DeepSeekDeploy.Tests.AiHub
                 Assert.NotNull(Assert.Single(missing).Error);
 
                 service.StopService();
-                Assert.False(service.IsRuning);
+                Assert.False(service.IsRunning);
             }
             finally
             {
@@ -76,7 +76,7 @@ namespace DeepSeekDeploy.Tests.AiHub
             var service = new OllamaService { OllamaDir = Path.Combine(Path.GetTempPath(), "aihub-none-" + Guid.NewGuid().ToString("N")) };
             Assert.Equal(string.Empty, service.GetOllamaVersion());
             Assert.Throws<FileNotFoundException>(() => service.StartService());
-            Assert.False(service.IsRuning);
+            Assert.False(service.IsRunning);
         }
 
         [Fact]
@@ -109,7 +109,7 @@ namespace DeepSeekDeploy.Tests.AiHub
         }
 
         [Fact]
-        public void IsRuningTurnsFalseOnceAFoundOrStartedServerExits()
+        public void IsRunningTurnsFalseOnceAFoundOrStartedServerExits()
         {
             var service = new OllamaService { OllamaDir = CopyStandIn(), ModelsDir = Path.Combine(Path.GetTempPath(), "aihub-models-" + Guid.NewGuid().ToString("N")) };
             try
@@ -120,18 +120,18 @@ namespace DeepSeekDeploy.Tests.AiHub
                 info.EnvironmentVariables["OLLAMA_MODELS"] = service.ModelsDir;
                 using (var found = Process.Start(info))
                 {
-                    Assert.True(SpinWait.SpinUntil(() => service.IsRuning, 10000));
+                    Assert.True(SpinWait.SpinUntil(() => service.IsRunning, 10000));
                     found.Kill();
                     found.WaitForExit();
                 }
-                Assert.False(service.IsRuning);
+                Assert.False(service.IsRunning);
 
                 // Another server holds the port, so the started one exits while the wait is answered.
                 using (var other = new OllamaStandIn())
                 {
                     service.StartConfig.OLLAMA_HOST = other.Host;
                     service.StartService();
-                    Assert.True(SpinWait.SpinUntil(() => !service.IsRuning, 10000));
+                    Assert.True(SpinWait.SpinUntil(() => !service.IsRunning, 10000));
                 }
             }
             finally
