@@ -16,7 +16,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 using AiHub.Models;
-using AiHub.Services.Drive;
 using Torlavex.Extensions;
 using DeepSeekDeployModels.Repositories;
 using DeepSeekDeployModels.Models.Chat;

@@ -22,7 +22,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using AiHub;
 using AiHub.Models;
-using AiHub.Services.Drive;
 using Torlavex.Extensions;
 using DeepSeekDeployModels.Repositories;
 using DeepSeekDeployModels.Models.Chat;
