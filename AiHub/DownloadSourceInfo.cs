@@ -67,10 +67,10 @@ public class DownloadSourceInfo
             // The key combines the enum name and the item name, so each item gets its own cache
             // entry.
             var cacheKey = $"{DownloadSourceUrlType.TencentOss}_{name}";
-            if (r_urlCaches.TryGetValue(cacheKey, out var modelUrlPair) == true
-                && modelUrlPair.IsExpired == false)
+            if (r_urlCaches.TryGetValue(cacheKey, out var cacheItem) == true
+                && cacheItem.IsExpired == false)
             {
-                return modelUrlPair.Url;
+                return cacheItem.Url;
             }
             // item.Url is used as a file path inside the bucket and is appended without URL
             // encoding.
@@ -180,7 +180,7 @@ public class DownloadSourceUrlItem
     #endregion
 
 
-    #region UrlType = Tocken
+    #region UrlType = TencentOss
     /// <summary>
     /// 下载类型
     /// </summary>
