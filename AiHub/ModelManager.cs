@@ -180,7 +180,7 @@ namespace AiHub
 
         private CancellationTokenSource _serviceInstallCts;
         private ProgressCallback _serviceProgressCallback;
-        private async Task InstallServiceAsync(CancellationTokenSource cts, bool disposedCts, bool resetProgress, ProgressCallback progressCallback)
+        private async Task InstallServiceAsync(CancellationTokenSource cts, bool disposeCts, bool resetProgress, ProgressCallback progressCallback)
         {
             if (ServiceInfo.State != ZipInstallState.None
                 && ServiceInfo.State != ZipInstallState.Error
@@ -279,7 +279,7 @@ namespace AiHub
                 {
                     progressCallback?.SetState(ProgressState.None);
                 }
-                if (disposedCts)
+                if (disposeCts)
                 {
                     _serviceInstallCts.Dispose();
                     _serviceInstallCts = null;
@@ -599,7 +599,7 @@ namespace AiHub
 
         private CancellationTokenSource _chatboxInstallCts;
         private ProgressCallback _chatboxProgressCallback;
-        private async Task InstallChatClientAsync(CancellationTokenSource cts, bool disposedCts, bool resetProgress, ProgressCallback progressCallback = null)
+        private async Task InstallChatClientAsync(CancellationTokenSource cts, bool disposeCts, bool resetProgress, ProgressCallback progressCallback = null)
         {
             OnMessageNotify(r_analysis_string, string.Empty, new Dictionary<string, object> {
                     { "A_Type", "InstallChatClient" },
@@ -683,7 +683,7 @@ namespace AiHub
                 {
                     progressCallback?.SetState(ProgressState.None);
                 }
-                if (disposedCts)
+                if (disposeCts)
                 {
                     _chatboxInstallCts.Dispose();
                     _chatboxInstallCts = null;
@@ -1026,10 +1026,10 @@ namespace AiHub
             ctx.ProgressCallback?.SetStateMessage("ModelConfigDownloading");
             OnMessageNotify("info", $"{ctx.ModelName} is ready to download.");
 
-            using (var reqMsg = await AiHubFactory.HttpClient.GetAsync(ctx.DownloadSource.GetModelfileUrl(), ctx.CancellationToken))
+            using (var resMsg = await AiHubFactory.HttpClient.GetAsync(ctx.DownloadSource.GetModelfileUrl(), ctx.CancellationToken))
             {
-                reqMsg.EnsureSuccessStatusCode();
-                ctx.Modelfile = await reqMsg.Content.ReadAsStringAsync();
+                resMsg.EnsureSuccessStatusCode();
+                ctx.Modelfile = await resMsg.Content.ReadAsStringAsync();
                 OnMessageNotify(r_analysis_string, string.Empty, new Dictionary<string, object> {
                     { "A_Type", "Pull" },
                     { "A_State", "Downloaded" },
