@@ -1,8 +1,4 @@
-using DeepSeekDeploy.Config;
-using Torlavex.Common;
-using Newtonsoft.Json;
 using System;
-using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -1,5 +1,4 @@
 using AiHub.Models;
-using Newtonsoft.Json;
 using System.Collections.Generic;
 
 namespace AiHub;

@@ -1,6 +1,4 @@
 using Torlavex.UI.Mvvm;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 
 namespace AiHub.Models;
 
