@@ -65,9 +65,9 @@ namespace Common.Ai
         {
             return new OpenAiLLMService().GetChatClient("https://spark-api-open.xf-yun.com/v1", "4.0Ultra", "<SPARK_ULTRA_API_KEY>"); 
         }
-        IChatClient GetDeekSeekChatClient()
+        IChatClient GetDeepSeekChatClient()
         {
-            return new OpenAiLLMService().GetChatClient2("https://api.deepseek.com/v1", "deepseek-chat", "<DEEPSEEK_V1_API_KEY>");
+            return new OpenAiLLMService().GetDirectChatClient("https://api.deepseek.com/v1", "deepseek-chat", "<DEEPSEEK_V1_API_KEY>");
         }
 
 
@@ -133,12 +133,10 @@ namespace Common.Ai
                 string startupPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
                 // 拼接文件路径，指向 tokenizers 文件夹  
                 string filePath = Path.Combine(startupPath, "tokenizers", "multilingual-e5-large-tokenizer.json");
-                HuggingFaceTokenizerConfig huggingFaceTokenizerConfig =
-                    new HuggingFaceTokenizerConfig()
+                return new HuggingFaceTokenizerConfig()
                     {
                         ModelFile = filePath,
                     };
-                return huggingFaceTokenizerConfig;
             }
         }
         //apiurl：向量化服务  http://127.0.0.1:11434/v1/embeddings
@@ -146,17 +144,15 @@ namespace Common.Ai
         {
             get
             {
-                OpenAITextVectorizerConfig openAITextVectorizerConfig =
-                    new OpenAITextVectorizerConfig()
+                return new OpenAITextVectorizerConfig()
                     {
                         Model = "intfloat-multilingual-e5-large-instruct",
                         ApiUrl = "http://127.0.0.1:11434/v1/embeddings"
                     };
-                return openAITextVectorizerConfig;
             }
         }
 
-        public async Task<ChatMessage> GetRagData(string count)
+        public async Task<ChatMessage> GetRagData(string text)
         {
             // Without a service or a chosen repository there is no grounding.
             if (RAGService == null || Repository == null)
@@ -165,7 +161,7 @@ namespace Common.Ai
             var ret = await Task.Run(async () =>
             {
                 // Asks for at most 10 matches for the given text in the current repository.
-                return await RAGService.MatchEmbedAsync((Repository).Id, count, 10);
+                return await RAGService.MatchEmbedAsync(Repository.Id, text, 10);
             });
             // A passage is used only when its similarity is strictly above 0.85. A score of
             // exactly 0.85 is rejected.

@@ -20,7 +20,7 @@ namespace Common.Ai.Services
         /// <summary>
         /// 直接创建单个模型的 ChatClient
         /// </summary>
-        public IChatClient GetChatClient2(string baseUrl, string model, string apiKey)
+        public IChatClient GetDirectChatClient(string baseUrl, string model, string apiKey)
         {
             return new ChatClient(model, new ApiKeyCredential(apiKey), new OpenAIClientOptions { Endpoint = new Uri(baseUrl) }).AsIChatClient();
         }
