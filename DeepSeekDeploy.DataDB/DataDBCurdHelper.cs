@@ -15,10 +15,9 @@ namespace DeepSeekDeploy.DataDB
     {
         private readonly DialogueRepository<Conversation> dialogueRepository;
         /// <summary>
-        /// Holds the message repository despite its name; all the Message methods below go through
-        /// it.
+        /// Holds the message repository; all the Message methods below go through it.
         /// </summary>
-        private readonly MessageRepository<MessageCollection> repositoryRepository;
+        private readonly MessageRepository<MessageCollection> messageRepository;
 
         /// <summary>
         /// Exposes the conversation repository so callers can reach paging and counting, which this
@@ -30,10 +29,10 @@ namespace DeepSeekDeploy.DataDB
         /// Both repositories are required; a null argument is only noticed on the first call that
         /// uses it.
         /// </summary>
-        public DataDBCurdHelper(DialogueRepository<Conversation> _dialogue,MessageRepository<MessageCollection> _repository)
+        public DataDBCurdHelper(DialogueRepository<Conversation> _dialogue,MessageRepository<MessageCollection> _message)
         {
             this.dialogueRepository = _dialogue;
-            this.repositoryRepository = _repository;
+            this.messageRepository = _message;
         }
 
 
@@ -73,7 +72,7 @@ namespace DeepSeekDeploy.DataDB
         /// <summary>
         /// 删除全部
         /// </summary>
-        public async Task<int> DeletAllAsync(DbTransaction? transaction = null) => await dialogueRepository.DeleteAllAsync(transaction);
+        public async Task<int> DeleteAllAsync(DbTransaction? transaction = null) => await dialogueRepository.DeleteAllAsync(transaction);
 
         #endregion
 
@@ -83,36 +82,36 @@ namespace DeepSeekDeploy.DataDB
         /// <summary>
         /// 修改数据
         /// </summary>
-        public async Task<bool> UpdateMessageAsync(MessageCollection entity, DbTransaction? transaction = null) => await repositoryRepository.UpdateAsync(entity, transaction);
+        public async Task<bool> UpdateMessageAsync(MessageCollection entity, DbTransaction? transaction = null) => await messageRepository.UpdateAsync(entity, transaction);
 
 
         /// <summary>
         /// 插入数据
         /// </summary>
-        public async Task<long> InsertMessageAsync(MessageCollection entity, DbTransaction? transaction = null) => await repositoryRepository.InsertEntityAsync(entity, transaction);
+        public async Task<long> InsertMessageAsync(MessageCollection entity, DbTransaction? transaction = null) => await messageRepository.InsertEntityAsync(entity, transaction);
 
 
         /// <summary>
         /// 删除数据
         /// </summary>
-        public async Task<bool> DeleteMessageAsync(long id, DbTransaction? transaction = null) => await repositoryRepository.DeleteAsync(id, transaction);
+        public async Task<bool> DeleteMessageAsync(long id, DbTransaction? transaction = null) => await messageRepository.DeleteAsync(id, transaction);
 
 
         /// <summary>
         /// 获所有的数据
         /// </summary>
-        public async Task<List<MessageCollection>> AllMessageAsync() => await repositoryRepository.GetAllAsync();
+        public async Task<List<MessageCollection>> AllMessageAsync() => await messageRepository.GetAllAsync();
 
 
         /// <summary>
         /// 获取当前对象
         /// </summary>
-        public async Task<MessageCollection?> ItemMessageAsync(long id) => await repositoryRepository.GetByIdAsync(id);
+        public async Task<MessageCollection?> ItemMessageAsync(long id) => await messageRepository.GetByIdAsync(id);
 
         /// <summary>
         /// 获取当前对象
         /// </summary>
-        public async Task<MessageCollection?> GetItemMessageAsync(long ConversationId) => await repositoryRepository.GetChildrenByParentIdAsync(ConversationId);
+        public async Task<MessageCollection?> GetItemMessageAsync(long ConversationId) => await messageRepository.GetChildrenByParentIdAsync(ConversationId);
 
 
         #endregion

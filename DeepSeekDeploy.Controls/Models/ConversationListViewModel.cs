@@ -676,7 +676,7 @@ namespace DeepSeekDeploy.Controls.Models
             using var transaction = dbConn.BeginTransaction();
             try
             {
-                int msgUpdated = await DataDBCurd.DeletAllAsync(transaction);
+                int msgUpdated = await DataDBCurd.DeleteAllAsync(transaction);
                 // Zero rows deleted still counts as success, so deleting an already-empty history
                 // reports success.
                 if (msgUpdated < 0)

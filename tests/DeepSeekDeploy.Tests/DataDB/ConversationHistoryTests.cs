@@ -89,7 +89,7 @@ namespace DeepSeekDeploy.Tests.DataDB
             conn = freeSql.Ado.MasterPool.Get();
             using (var transaction = conn.Value.BeginTransaction())
             {
-                Assert.Equal(1, await db.DeletAllAsync(transaction));
+                Assert.Equal(1, await db.DeleteAllAsync(transaction));
                 transaction.Commit();
                 conn.Dispose();
             }
