@@ -32,7 +32,7 @@ namespace DeepSeekDeploy.DataDB
                 .Build();
 
             // The result is not checked, so a failed connection test does not stop start-up.
-            bool yn = Instance.FreeSqlInstance.Ado.ExecuteConnectTest();
+            Instance.FreeSqlInstance.Ado.ExecuteConnectTest();
 
             if (null == Instance.FreeSqlInstance.Ado)
             {

@@ -28,10 +28,9 @@ namespace DeepSeekDeploy.DataDB.DataAccess
             try
             {
                 // 使用 WithTransaction 方法明确指定事务
-                var insertedId = await _context.Insert<T>(entity)
+                return await _context.Insert<T>(entity)
                                                   .WithTransaction(transaction)
                                                   .ExecuteIdentityAsync();
-                return insertedId;
             }
             catch (Exception)
             {
@@ -93,8 +92,7 @@ namespace DeepSeekDeploy.DataDB.DataAccess
         {
             try
             {
-                int deletedRows = await _context.Delete<T>().Where("1=1").WithTransaction(transaction).ExecuteAffrowsAsync();
-                return deletedRows;
+                return await _context.Delete<T>().Where("1=1").WithTransaction(transaction).ExecuteAffrowsAsync();
             }
             catch (Exception ex)
             {

@@ -19,9 +19,6 @@ namespace DeepSeekDeploy.DataDB.Models
 
         public long ConversationID { get; set; }
 
-        /// <summary>
-        /// Content holds the saved message data as raw bytes; its format is decided by the caller.
-        /// </summary>
         public string Name { get; set; } = null;
 
         [Column(ServerTime = DateTimeKind.Local, CanUpdate = false)]
@@ -42,6 +39,9 @@ namespace DeepSeekDeploy.DataDB.Models
         }
         public string Description { get; set; }
 
+        /// <summary>
+        /// Content holds the saved message data as raw bytes; its format is decided by the caller.
+        /// </summary>
         public byte[] Content { get; set; }
 
         public string Extend1 { get; set; }
