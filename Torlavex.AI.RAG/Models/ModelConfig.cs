@@ -11,7 +11,7 @@ namespace Torlavex.AI.RAG.Models
     public class ModelConfig : ModelConfigBase
     {
         [JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
-        public TextTokenSpliterConfigBase TextTokenSpliterConfigInstance { get; set; }
+        public TextTokenSplitterConfigBase TextTokenSpliterConfigInstance { get; set; }
 
         [JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
         public TokenizerConfigBase TokenizerConfigInstance { get; set; }
@@ -27,7 +27,7 @@ namespace Torlavex.AI.RAG.Models
             return _vectorizer ??= await VectorizerConfigInstance.CreateAsync();
         }
 
-        public override ITextTokenSpliter GetTextTokenSpliter()
+        public override ITextTokenSplitter GetTextTokenSplitter()
         {
             if (TextTokenSpliterConfigInstance == null || TokenizerConfigInstance == null)
             {
@@ -46,9 +46,9 @@ namespace Torlavex.AI.RAG.Models
     /// <summary>
     /// 文本分块配置
     /// </summary>
-    public abstract class TextTokenSpliterConfigBase
+    public abstract class TextTokenSplitterConfigBase
     {
-        public abstract ITextTokenSpliter Create(ITokenizer tokenizer);
+        public abstract ITextTokenSplitter Create(ITokenizer tokenizer);
     }
 
     /// <summary>
@@ -70,7 +70,7 @@ namespace Torlavex.AI.RAG.Models
     /// <summary>
     /// 文本分块器
     /// </summary>
-    public interface ITextTokenSpliter
+    public interface ITextTokenSplitter
     {
         System.Collections.Generic.IEnumerable<TextTokenChunk> Split(string text);
     }

@@ -33,7 +33,7 @@ namespace Torlavex.AI.RAG.Models
         /// <summary>
         /// 获取文本分块器
         /// </summary>
-        public abstract ITextTokenSpliter GetTextTokenSpliter();
+        public abstract ITextTokenSplitter GetTextTokenSplitter();
 
         /// <summary>
         /// 释放此配置创建的推理资源

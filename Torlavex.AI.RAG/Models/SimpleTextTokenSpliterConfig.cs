@@ -7,28 +7,28 @@ namespace Torlavex.AI.RAG.Models
     /// <summary>
     /// 按 Token 数分块：每块至多 MaxTokens 个 Token，与上一块重叠 OverlapTokens 个
     /// </summary>
-    public class SimpleTextTokenSpliterConfig : TextTokenSpliterConfigBase
+    public class SimpleTextTokenSpliterConfig : TextTokenSplitterConfigBase
     {
         public int MaxTokens { get; set; }
 
         public int OverlapTokens { get; set; }
 
-        public override ITextTokenSpliter Create(ITokenizer tokenizer)
+        public override ITextTokenSplitter Create(ITokenizer tokenizer)
         {
             if (MaxTokens < 1 || OverlapTokens < 0 || OverlapTokens >= MaxTokens)
             {
                 throw new InvalidOperationException($"need MaxTokens >= 1 and 0 <= OverlapTokens < MaxTokens (got {MaxTokens}, {OverlapTokens})");
             }
-            return new SimpleTextTokenSpliter(tokenizer, MaxTokens, OverlapTokens);
+            return new SimpleTextTokenSplitter(tokenizer, MaxTokens, OverlapTokens);
         }
 
-        private class SimpleTextTokenSpliter : ITextTokenSpliter
+        private class SimpleTextTokenSplitter : ITextTokenSplitter
         {
             private readonly ITokenizer _tokenizer;
             private readonly int _maxTokens;
             private readonly int _overlapTokens;
 
-            public SimpleTextTokenSpliter(ITokenizer tokenizer, int maxTokens, int overlapTokens)
+            public SimpleTextTokenSplitter(ITokenizer tokenizer, int maxTokens, int overlapTokens)
             {
                 _tokenizer = tokenizer;
                 _maxTokens = maxTokens;

@@ -444,7 +444,7 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
                 var repository = await conn.QueryFirstAsync<Repository>(EntityEx.ToQuerySql<Repository>("id = @id"), new { id = doc.RepositoryId });
                 var modelConfig = ModelConfigBase.FromJson<ModelConfigBase>(repository.ModelCfg);
                 var vectorizer = await modelConfig.GetTextVectorizerAsync();
-                var textSpliter = modelConfig.GetTextTokenSpliter();
+                var textSplitter = modelConfig.GetTextTokenSplitter();
 
                 // The status changes go through UpdateDocAsync, which opens its own connection.
                 // Each one is committed right away, whether or not the vector insert later
@@ -458,7 +458,7 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
                     // Each chunk becomes one row in the vector table, carrying its start and end
                     // character offsets in the document, so a match can be traced back to its
                     // position in the doc text.
-                    var chunks = textSpliter.Split(doc.Content).ToArray();
+                    var chunks = textSplitter.Split(doc.Content).ToArray();
                     // 生成向量列表
                     var docEmbeddings = new List<DocumentEmbeddingInfo>();
                     foreach (var chunk in chunks)
