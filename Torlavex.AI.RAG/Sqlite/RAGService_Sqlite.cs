@@ -111,8 +111,8 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
         /// <returns></returns>
         private async Task DeleteEmbedTableAsync(SqliteConnection conn, System.Data.IDbTransaction trans, string embedName)
         {
-            string baseName = EntityEx.GetTableName<EmbedVec>(embedName);
-            string sql = $"DROP TABLE {baseName};";
+            string tableName = EntityEx.GetTableName<EmbedVec>(embedName);
+            string sql = $"DROP TABLE {tableName};";
             await conn.ExecuteAsync(sql, null, trans);
         }
 
@@ -122,8 +122,8 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
         /// <param name="connection">已打开的SQLite连接</param>
         private void LoadVecExt(SqliteConnection connection)
         {
-            string cpuExtDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            string extPath = Path.Combine(cpuExtDir, "ext", "vec0.dll");
+            string startupPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            string extPath = Path.Combine(startupPath, "ext", "vec0.dll");
 
             // 加载扩展
             connection.LoadExtension(extPath, null);
@@ -200,7 +200,7 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
                     {
                         // EmbedName picks the vector table, so two repositories with the same name
                         // would share and overwrite each other's vectors.
-                        throw new InvalidOperationException($"EmbedName duplicate");
+                        throw new InvalidOperationException("EmbedName duplicate");
                     }
 
                     string sql = EntityEx.ToInsertSql(repository);
@@ -307,7 +307,7 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
 
             // This lookup makes a doc whose RepositoryId does not exist fail before the insert,
             // because QueryFirstAsync throws when no row comes back.
-            var r = await conn.QueryFirstAsync<Repository>(EntityEx.ToQuerySql<Repository>("id = @id"), new { id = doc.RepositoryId });
+            var repository = await conn.QueryFirstAsync<Repository>(EntityEx.ToQuerySql<Repository>("id = @id"), new { id = doc.RepositoryId });
 
             // 添加文档内容
             string sql = EntityEx.ToInsertSql(doc);
@@ -554,8 +554,7 @@ CREATE VIRTUAL TABLE IF NOT EXISTS {tableName} USING vec0 (
             var embedBlob = Utils.ToBlob(embed);
             // 查询
             string sql = EntityEx.ToQuerySql<EmbedVecMatchResult>("embedding MATCH @QueryVector ORDER BY distance ASC LIMIT @Limit", repository.EmbedName);
-            var list = await conn.QueryAsync<EmbedVecMatchResult>(sql, new { QueryVector = embedBlob, Limit = limit });
-            return list;
+            return await conn.QueryAsync<EmbedVecMatchResult>(sql, new { QueryVector = embedBlob, Limit = limit });
         }
 
         #endregion
