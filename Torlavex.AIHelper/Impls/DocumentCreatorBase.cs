@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Torlavex.AIHelper.Ex;
 using Torlavex.AIHelper.Models;
 using System.Text;

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
-using Newtonsoft.Json.Linq;
 
 namespace Torlavex.AIHelper.Models
 {
