@@ -90,11 +90,11 @@ namespace Torlavex.AIHelper.Impls.Spark
 
             // The three signed lines must be in exactly this order and joined by "\n", matching
             // the headers list "host date request-line" below.
-            var buider = new StringBuilder("host: ").Append(uri.Host).Append("\n")
+            var builder = new StringBuilder("host: ").Append(uri.Host).Append("\n")
                 .Append("date: ").Append(nowStr).Append("\n")
                 .Append("GET ").Append(uri.LocalPath).Append(" HTTP/1.1");
 
-            var signature = HamcSHA256(Config.ApiSecret, buider.ToString());
+            var signature = HmacSHA256(Config.ApiSecret, builder.ToString());
 
             var authorizationOrigin = $"api_key=\"{Config.ApiKey}\", algorithm=\"{"hmac-sha256"}\", headers=\"{"host date request-line"}\", signature=\"{signature}\"";
 
@@ -114,11 +114,11 @@ namespace Torlavex.AIHelper.Impls.Spark
             return authUrl;
         }
 
-        private string HamcSHA256(string apiSecretIsKey, string buider)
+        private string HmacSHA256(string apiSecretIsKey, string data)
         {
             // HMACSHA256 is disposable; Clear releases it here without a using block.
             var hmacsha256 = new HMACSHA256(Encoding.UTF8.GetBytes(apiSecretIsKey));
-            var bytes = Encoding.UTF8.GetBytes(buider);
+            var bytes = Encoding.UTF8.GetBytes(data);
             var hash = hmacsha256.ComputeHash(bytes);
             hmacsha256.Clear();
             return Convert.ToBase64String(hash);
@@ -182,12 +182,12 @@ namespace Torlavex.AIHelper.Impls.Spark
                 }
 
                 var frameJsonStr = JsonConvert.SerializeObject(requestJson);
-                var frameData2 = Encoding.UTF8.GetBytes(frameJsonStr.ToString());
+                var frameData = Encoding.UTF8.GetBytes(frameJsonStr);
 
                 //发送请求
                 if (!ExecuteWhenNotCancel(
                     () => webSocket.SendAsync(
-                        new ArraySegment<byte>(frameData2),
+                        new ArraySegment<byte>(frameData),
                         WebSocketMessageType.Text,
                         true,
                         cancelToken).Wait(),
