@@ -66,7 +66,7 @@ namespace Torlavex.AIHelper.Impls.Yiyan
             Dictionary<string, object> data = new Dictionary<string, object>();
 
             // 获取最大生成Token数
-            var MaxInputTokens = GetMaxTokens(request);
+            var maxTokens = GetMaxTokens(request);
 
             // 文心API 要求消息角色必须为小写：user / assistant
             // 过滤非 System 消息（System 统一走 system 字段）
@@ -90,15 +90,15 @@ namespace Torlavex.AIHelper.Impls.Yiyan
             while (messages.Count >= 2)
             {
                 var lastMessage = messages.Last();
-                var secondlyLastMessage = messages[messages.Count - 2];
+                var secondLastMessage = messages[messages.Count - 2];
                 messages.RemoveAt(messages.Count - 1);
 
                 // 丢弃未成功请求消息
-                if (secondlyLastMessage.role == ChatRole.User.ToString().ToLower() && lastMessage.role == ChatRole.Assistant.ToString().ToLower())
+                if (secondLastMessage.role == ChatRole.User.ToString().ToLower() && lastMessage.role == ChatRole.Assistant.ToString().ToLower())
                 {
                     messages.RemoveAt(messages.Count - 1);
                     newMessages.Insert(0, lastMessage);
-                    newMessages.Insert(0, secondlyLastMessage);
+                    newMessages.Insert(0, secondLastMessage);
                 }
             }
 
@@ -112,7 +112,7 @@ namespace Torlavex.AIHelper.Impls.Yiyan
                 .Select(p => p.Content));
             data["user_id"] = userId;                        // 用户会话标识
             // Output is capped at 2048 tokens, e.g. 800 stays 800 and 4000 becomes 2048.
-            data["max_output_tokens"] = MaxInputTokens > 2048 ? 2048 : MaxInputTokens;          // 最大输出Token数
+            data["max_output_tokens"] = maxTokens > 2048 ? 2048 : maxTokens;          // 最大输出Token数
 
             // Only one of these is sent. TopP goes out only when Temperature is unset.
             if (Config.Temperature.HasValue)
@@ -224,8 +224,7 @@ namespace Torlavex.AIHelper.Impls.Yiyan
             using (var res = await httpClient.SendAsync(req, cancelToken).ConfigureAwait(false))
             {
                 // 解析 JSON 提取 access_token 字段
-                var accessToken = JObject.Parse(await res.Content.ReadAsStringAsync().ConfigureAwait(false))["access_token"].Value<string>();
-                return accessToken;
+                return JObject.Parse(await res.Content.ReadAsStringAsync().ConfigureAwait(false))["access_token"].Value<string>();
             }
         }
     }
