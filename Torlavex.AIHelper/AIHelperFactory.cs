@@ -15,12 +15,12 @@ namespace Torlavex.AIHelper
         /// Created lazily on first access; the default Lazy constructor gives thread-safe one-time
         /// creation through the public parameterless constructor.
         /// </summary>
-        private static readonly Lazy<AIHelperFactory> r_s_instance = new Lazy<AIHelperFactory>();
+        private static readonly Lazy<AIHelperFactory> s_r_instance = new Lazy<AIHelperFactory>();
 
         /// <summary>
         /// 获取AIHelperFactory的静态实例。
         /// </summary>
-        public static AIHelperFactory Instance => r_s_instance.Value;
+        public static AIHelperFactory Instance => s_r_instance.Value;
 
         /// <summary>
         /// 创建聊天客户端对象。
@@ -71,9 +71,9 @@ namespace Torlavex.AIHelper
         /// 创建讯飞星火v1.5聊天客户端对象。
         /// </summary>
         /// <param name="appid">聊天客户端的应用ID。</param>
-        /// <param name="apiSecrect">聊天客户端的应用密钥。</param>
+        /// <param name="apiSecret">聊天客户端的应用密钥。</param>
         /// <param name="apiKey">聊天客户端的应用密钥。</param>
-        public IChatClient CreateSparkChatClientV1_5(string appid, string apiSecrect, string apiKey)
+        public IChatClient CreateSparkChatClientV1_5(string appid, string apiSecret, string apiKey)
         {
             // Fixed endpoint and model pair for this version; only the credentials come from the
             // caller.
@@ -82,7 +82,7 @@ namespace Torlavex.AIHelper
                 Url = "https://spark-api.xf-yun.com/v1.1/chat",
                 Model = "general",
                 AppId = appid,
-                ApiSecret = apiSecrect,
+                ApiSecret = apiSecret,
                 ApiKey = apiKey
             });
         }
@@ -91,16 +91,16 @@ namespace Torlavex.AIHelper
         /// 创建讯飞星火v2聊天客户端对象。
         /// </summary>
         /// <param name="appid">聊天客户端的应用ID。</param>
-        /// <param name="apiSecrect">聊天客户端的应用密钥。</param>
+        /// <param name="apiSecret">聊天客户端的应用密钥。</param>
         /// <param name="apiKey">聊天客户端的应用密钥。</param>
-        public IChatClient CreateSparkChatClientV2(string appid, string apiSecrect, string apiKey)
+        public IChatClient CreateSparkChatClientV2(string appid, string apiSecret, string apiKey)
         {
             return CreateSparkChatClient(new SparkChatClientConfig()
             {
                 Url = "https://spark-api.xf-yun.com/v2.1/chat",
                 Model = "generalv2",
                 AppId = appid,
-                ApiSecret = apiSecrect,
+                ApiSecret = apiSecret,
                 ApiKey = apiKey
             });
         }
@@ -109,9 +109,9 @@ namespace Torlavex.AIHelper
         /// 创建讯飞星火v3聊天客户端对象。
         /// </summary>
         /// <param name="appid">聊天客户端的应用ID。</param>
-        /// <param name="apiSecrect">聊天客户端的应用密钥。</param>
+        /// <param name="apiSecret">聊天客户端的应用密钥。</param>
         /// <param name="apiKey">聊天客户端的应用密钥。</param>
-        public IChatClient CreateSparkChatClientV3(string appid, string apiSecrect, string apiKey)
+        public IChatClient CreateSparkChatClientV3(string appid, string apiSecret, string apiKey)
         {
             // Same as the other Spark helpers except that the URL path and model name pick the v3
             // service.
@@ -120,7 +120,7 @@ namespace Torlavex.AIHelper
                 Url = "https://spark-api.xf-yun.com/v3.1/chat",
                 Model = "generalv3",
                 AppId = appid,
-                ApiSecret = apiSecrect,
+                ApiSecret = apiSecret,
                 ApiKey = apiKey
             });
         }
