@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using DeepSeekDeploy.Resources.Controls;
 
-namespace DeepSeekDeploy.Controls.Additive.YourNamespace
+namespace DeepSeekDeploy.Controls.Additive
 {
     /// <summary>
     /// Enter alone runs the bound command, Ctrl+Enter inserts a new line, and Enter with any other
