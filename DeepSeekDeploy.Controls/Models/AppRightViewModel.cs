@@ -112,14 +112,14 @@ namespace DeepSeekDeploy.Controls.Models
         }
 
         public string FileMessage { get; set; }
-        public ObservableCollection<ModelItem> Deepessks { get; set; }
-        private ModelItem _DeepesskClass;
-        public ModelItem DeepesskClassItem
+        public ObservableCollection<ModelItem> Deepseeks { get; set; }
+        private ModelItem _DeepseekClass;
+        public ModelItem DeepseekClassItem
         {
-            get { return _DeepesskClass; }
+            get { return _DeepseekClass; }
             set
             {
-                _DeepesskClass = value;
+                _DeepseekClass = value;
                 if (value != null)
                 {
                     // Only a different model id swaps the client, so re-selecting the current
@@ -130,7 +130,7 @@ namespace DeepSeekDeploy.Controls.Models
                         AiManager.Instance.UpdateModelClient(ModelVm.Instance.CurrentModelItem.Info.Name);
                     }
                 }
-                RaisePropertyChanged(() => DeepesskClassItem);
+                RaisePropertyChanged(() => DeepseekClassItem);
             }
         }
 
@@ -156,8 +156,8 @@ namespace DeepSeekDeploy.Controls.Models
 
             // The model list and the selected model are shared with SendModel, so both panels show
             // the same choice.
-            Deepessks = SendModel.Deepessks;
-            DeepesskClassItem = SendModel.DeepesskClassItem;
+            Deepseeks = SendModel.Deepseeks;
+            DeepseekClassItem = SendModel.DeepseekClassItem;
         }
 
         private void OpenAgent()

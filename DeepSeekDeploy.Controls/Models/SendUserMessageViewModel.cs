@@ -156,18 +156,18 @@ namespace DeepSeekDeploy.Controls.Models
 
         private ObservableCollection<string> uploadedFiles = new ObservableCollection<string>();
 
-        private ModelItem _DeepesskClass;
+        private ModelItem _DeepseekClass;
         /// <summary>
         /// 模型列表
         /// </summary>
 
-        public ObservableCollection<ModelItem> Deepessks { get; set; } = new ObservableCollection<ModelItem>();
-        public ModelItem DeepesskClassItem
+        public ObservableCollection<ModelItem> Deepseeks { get; set; } = new ObservableCollection<ModelItem>();
+        public ModelItem DeepseekClassItem
         {
-            get => _DeepesskClass;
+            get => _DeepseekClass;
             set
             {
-                _DeepesskClass = value;
+                _DeepseekClass = value;
                 // The client is rebuilt only when the id differs from the current model, so
                 // re-selecting the same item costs nothing. CurrentModelItem must not be null
                 // here.
@@ -176,7 +176,7 @@ namespace DeepSeekDeploy.Controls.Models
                     ModelVm.Instance.CurrentModelItem = value;
                     AiManager.Instance.UpdateModelClient(ModelVm.Instance.CurrentModelItem.Info.Name);
                 }
-                RaisePropertyChanged("DeepesskClassItem");
+                RaisePropertyChanged("DeepseekClassItem");
             }
         }
         private bool _IsOutput = true;
@@ -320,7 +320,7 @@ namespace DeepSeekDeploy.Controls.Models
                   Where(m => m.State == ModelPullState.Completed && m.Info.IsRagModel == false).
                   OrderByDescending(m => m.Info.Size);
 
-            ObservableCollectionHelper.ReplaceItems(Deepessks, model);
+            ObservableCollectionHelper.ReplaceItems(Deepseeks, model);
             InitModel();
             LoadedRepositories();
         }
@@ -374,7 +374,7 @@ namespace DeepSeekDeploy.Controls.Models
         private void InitModel()
         {
 
-            DeepesskClassItem = ModelVm.Instance.CurrentModelItem;
+            DeepseekClassItem = ModelVm.Instance.CurrentModelItem;
         }
         /// <summary>
         /// 停止AI的输出
@@ -409,10 +409,10 @@ namespace DeepSeekDeploy.Controls.Models
             var model = ModelVm.Instance.Manager.Models.
                   Where(m => m.State == ModelPullState.Completed && m.Info.IsRagModel == false).
                   OrderByDescending(m => m.Info.Size);
-            ObservableCollectionHelper.ReplaceItems(Deepessks, model);
+            ObservableCollectionHelper.ReplaceItems(Deepseeks, model);
             // "Auto" is matched by name in SendMethod to pick the online streaming path, so this
             // name must stay in sync with that check.
-            Deepessks.Add(new ModelItem()
+            Deepseeks.Add(new ModelItem()
             {
                 Info = new ModelInfo()
                 {
@@ -420,7 +420,7 @@ namespace DeepSeekDeploy.Controls.Models
                     Id = "Auto",
                 }
             });
-            DeepesskClassItem = Deepessks.FirstOrDefault(x => x.Info.Name.Equals("Auto"));
+            DeepseekClassItem = Deepseeks.FirstOrDefault(x => x.Info.Name.Equals("Auto"));
         }
 
         /// <summary>
@@ -530,7 +530,7 @@ namespace DeepSeekDeploy.Controls.Models
                 // "Auto" streams from the online client on a worker thread and sends only the
                 // user's text, not the chat history. ReceiveData then updates UI-bound items from
                 // that thread.
-                if (DeepesskClassItem.Info.Name.Equals("Auto"))
+                if (DeepseekClassItem.Info.Name.Equals("Auto"))
                 {
                     var chatClient= await OnlineChatTool.GetOnlineChat();
                     await Task.Run(() =>
