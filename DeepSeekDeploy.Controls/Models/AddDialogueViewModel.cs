@@ -6,7 +6,6 @@ using GalaSoft.MvvmLight.Ioc;
 using HandyControl.Tools.Extension;
 using Torlavex.AI.RAG;
 using Torlavex.AI.RAG.Entities;
-using Torlavex.UI;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
 using DeepSeekDeploy.Controls.Views.MenuWindow;
-using DeepSeekDeploy.Event;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Torlavex.AppBase;

@@ -1,24 +1,19 @@
 using CustomControls.Controls;
 using DeepSeekDeploy.Analysis;
-using Microsoft.Extensions.AI;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Input;
 using DeepSeekDeploy.Event;
 using DeepSeekDeploy.Resources.Helper;
 using AiHub.Models;
 using Microsoft.Win32;
-using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using DeepSeekDeployModels.Models;
 using Common.Ai;
 using DeepSeekDeployModels.Helper;
-using Torlavex.AppBase;
 
 namespace DeepSeekDeploy.Controls.Models
 {

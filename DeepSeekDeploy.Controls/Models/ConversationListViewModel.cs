@@ -16,16 +16,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Data.Common;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Common.Ai;
-using FreeSql.Internal.ObjectPool;
 using DeepSeekDeployModels.Helper;
 using Torlavex.AI.RAG;
-using Torlavex.AI.RAG.Entities;
 using DeepSeekDeploy.Controls.Views.Rag;
 using System.Linq;
 

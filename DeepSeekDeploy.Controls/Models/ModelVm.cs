@@ -8,7 +8,6 @@ using AiHub;
 using AiHub.Models;
 using Torlavex.Analysis.Models;
 using Torlavex.AppBase;
-using Torlavex.UI.Mvvm;
 using GalaSoft.MvvmLight;
 
 namespace DeepSeekDeploy.Controls.Models

@@ -1,15 +1,6 @@
-using DeepSeekDeploy.Resources.Helper;
-using DeepSeekDeployModels.Helper;
-using DeepSeekDeployModels.Models;
-using FreeSql;
-using FreeSql.Internal.ObjectPool;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using HandyControl.Controls;
-using Microsoft.Extensions.AI;
-using Torlavex.Analysis.Models;
-using Torlavex.AppBase;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;

@@ -1,6 +1,5 @@
 using AiHub;
 using AiHub.Models;
-using Aliyun.OSS;
 using Common.Ai;
 using DeepSeekDeploy.Analysis;
 using DeepSeekDeploy.DataDB.Models;
@@ -19,15 +18,12 @@ using DeepSeekDeployModels.Helper;
 using DeepSeekDeployModels.Models;
 using System;
 using System.Collections.ObjectModel;
-using System.Diagnostics.Eventing.Reader;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Torlavex.Models.Dtos;
-using Torlavex.Analysis;
 
 namespace DeepSeekDeploy.Controls.Models
 {

@@ -1,12 +1,9 @@
 using System;
 using System.IO;
-using System.Windows;
 using System.Windows.Input;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Torlavex.AppBase;
-using DeepSeekDeploy.Analysis;
 
 using HandyControl.Tools.Extension;
 

@@ -1,4 +1,3 @@
-using DeepSeekDeploy.Analysis;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
@@ -7,27 +6,10 @@ using HandyControl.Tools.Extension;
 
 using Torlavex.AI.RAG;
 using Torlavex.AI.RAG.Entities;
-using Torlavex.AI.RAG.Models;
-using Torlavex.Analysis;
-using Torlavex.AppBase;
 
 using System;
-using System.Windows;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
-using AiHub.Models;
-using Torlavex.Extensions;
-using DeepSeekDeployModels.Repositories;
-using DeepSeekDeployModels.Models.Chat;
-using Torlavex.Json;
-using Microsoft.Win32;
-using Common.Ai;
-
-using DeepSeekDeployModels.Helper;
-
-using DeepSeekDeploy.Resources.Helper;
-
-using static AiHub.Models.ModelInfo;
 
 using RAG = Torlavex.AI.RAG;
 

@@ -8,11 +8,9 @@ using HandyControl.Tools.Extension;
 using Torlavex.AI.RAG;
 using Torlavex.AI.RAG.Entities;
 using Torlavex.AI.RAG.Models;
-using Torlavex.Analysis;
 using Torlavex.AppBase;
 
 using System;
-using System.Windows;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
@@ -21,19 +19,12 @@ using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
 using AiHub;
-using AiHub.Models;
-using Torlavex.Extensions;
-using DeepSeekDeployModels.Repositories;
-using DeepSeekDeployModels.Models.Chat;
 using Torlavex.Json;
-using Microsoft.Win32;
 using Common.Ai;
 
 using DeepSeekDeployModels.Helper;
 
 using DeepSeekDeploy.Resources.Helper;
-
-using static AiHub.Models.ModelInfo;
 
 using RAG = Torlavex.AI.RAG;
 

@@ -1,4 +1,3 @@
-using DeepSeekDeploy.Controls.Views.MenuWindow;
 using System.Windows;
 
 namespace DeepSeekDeploy.Controls.Views.MenuWindow

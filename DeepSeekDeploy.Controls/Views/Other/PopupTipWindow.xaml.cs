@@ -1,8 +1,5 @@
 using DeepSeekDeploy.Controls.Models.Other;
-using DeepSeekDeploy.Resources.Helper;
-using GalaSoft.MvvmLight.Ioc;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace DeepSeekDeploy.Controls.Views.Other
 {

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using DeepSeekDeployModels.Helper;
-using Torlavex.AppBase;
-using HandyControl.Controls;
 
 namespace DeepSeekDeploy.Controls.Views.Other
 {

@@ -1,18 +1,13 @@
-using DeepSeekDeploy.Controls.Models;
 using DeepSeekDeploy.Controls.Models.Other;
 using DeepSeekDeploy.Controls.Models.Rag;
 using DeepSeekDeploy.Controls.Views.Other;
 using DeepSeekDeploy.Resources.Controls;
 using DeepSeekDeploy.Resources.Helper;
-using GalaSoft.MvvmLight.Ioc;
-using Torlavex.AppBase;
-using Torlavex.AppBase.Extends;
 using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Shapes;
 
 namespace DeepSeekDeploy.Controls.Views.Rag
 {

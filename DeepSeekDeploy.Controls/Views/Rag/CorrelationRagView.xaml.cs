@@ -1,16 +1,4 @@
-using DeepSeekDeploy.Controls.Models.Rag;
-using GalaSoft.MvvmLight.Ioc;
-using Torlavex.AIHelper;
-using Torlavex.AI.RAG;
-using Torlavex.AppBase.Extends;
-using System.Windows;
 using System.Windows.Controls;
-using DeepSeekDeploy.Controls.Models;
-using DeepSeekDeploy.Controls.Views.Rag;
-using HandyControl.Data;
-using System.Windows.Media.Media3D;
-using System.Windows.Media.Animation;
-using DeepSeekDeployModels.Helper;
 
 namespace DeepSeekDeploy.Controls.Views.Rag
 {

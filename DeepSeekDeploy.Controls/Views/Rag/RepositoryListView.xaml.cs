@@ -1,9 +1,5 @@
 using DeepSeekDeploy.Controls.Models.Rag;
 using GalaSoft.MvvmLight.Ioc;
-using Torlavex.AIHelper;
-using Torlavex.AI.RAG;
-using Torlavex.AppBase;
-using Torlavex.AppBase.Extends;
 using System;
 using System.IO;
 using System.Linq;
@@ -11,14 +7,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using DeepSeekDeploy.Controls.Models;
-using DeepSeekDeploy.Controls.Views.Rag;
 using DeepSeekDeploy.Resources.Controls;
 using DeepSeekDeploy.Resources.Helper;
-using HandyControl.Data;
-using System.Windows.Shapes;
-using System.Windows.Media.Media3D;
-using System.Windows.Media.Animation;
-using DeepSeekDeployModels.Helper;
 
 namespace DeepSeekDeploy.Controls.Views.Rag
 {
