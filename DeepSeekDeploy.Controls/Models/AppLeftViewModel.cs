@@ -202,13 +202,13 @@ namespace DeepSeekDeploy.Controls.Models
 
                     // 压缩数据
                     var bytes = await Singleton<ZipByteHelper>.Instance.SerializeAndCompressAsync(GatherSources);
-                    var _DataDb = await DataDBCurd.GetItemMessageAsync(conversation.Id);
-                    if (_DataDb is null)
+                    var storedMessages = await DataDBCurd.GetItemMessageAsync(conversation.Id);
+                    if (storedMessages is null)
                     {
                         transaction.Rollback();
                         return false;
                     }
-                    messageCollection = _DataDb;
+                    messageCollection = storedMessages;
                     messageCollection.Content = bytes;
                     messageCollection.UpdateAt = conversation.UpdateAt;
                     var msgUpdate = await DataDBCurd.UpdateMessageAsync(messageCollection, transaction);

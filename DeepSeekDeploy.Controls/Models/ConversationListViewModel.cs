@@ -200,7 +200,7 @@ namespace DeepSeekDeploy.Controls.Models
 
             // The delete-all message can be sent from elsewhere in the app, so the delete-all flow
             // lives here where the collection and database are held.
-            Messenger.Default.Register<DeleteAllData>(this, RegisterMyCustomMessage);
+            Messenger.Default.Register<DeleteAllData>(this, DeleteAllDataHandler);
 
             CorrelationRagCommand = new RelayCommand<Conversation>(CorrelationRagMethod);
         }
@@ -213,9 +213,9 @@ namespace DeepSeekDeploy.Controls.Models
         {
             // Checked before the dialog opens. This blocks relinking only the active conversation
             // while a reply is being generated; other conversations can be relinked at any time.
-            bool IdTrue = conversation.Id == SelectConversation?.Id;
+            bool isSelected = conversation.Id == SelectConversation?.Id;
             conversation.IsItemShowPopup = false;
-            if (IdTrue)
+            if (isSelected)
             {
                 if (AiManager.Instance.InProduction)
                 {
@@ -226,15 +226,14 @@ namespace DeepSeekDeploy.Controls.Models
 
             var selectedId = await Dialog.Show<CorrelationRagView>(LanguageHelper.ShowMainWindowName)
              .GetResultAsync<string>();
-            string Rag = selectedId;
             // A cancelled or empty dialog result leaves the link unchanged.
-            if (string.IsNullOrWhiteSpace(Rag)) return;
+            if (string.IsNullOrWhiteSpace(selectedId)) return;
           
             try
             {
                 // Picking the repository that is already linked does nothing, so no database write
                 // or RAG lookup happens.
-                if (!string.IsNullOrWhiteSpace(conversation.RepositoryID) && conversation.RepositoryID == Rag)
+                if (!string.IsNullOrWhiteSpace(conversation.RepositoryID) && conversation.RepositoryID == selectedId)
                 {
                     return;
                 }
@@ -243,18 +242,18 @@ namespace DeepSeekDeploy.Controls.Models
                     // The new id is set on the object before the save, and the result of
                     // UpdateDBDataAsync is not checked, so the in-memory link changes even if the
                     // write fails.
-                    conversation.RepositoryID = Rag;
-                    var Bool = await UpdateDBDataAsync(conversation);
+                    conversation.RepositoryID = selectedId;
+                    await UpdateDBDataAsync(conversation);
                     // Only the active conversation pushes its repository into AiManager. For any
                     // other conversation the link is only stored and is applied later when that
                     // conversation is selected.
-                    if (IdTrue)
+                    if (isSelected)
                     {
                         var RAGService = SimpleIoc.Default.GetInstance<IRAGService>();
                         var items = await RAGService.GetRepositories();
                         if (items != null && items.Length > 0)
                         {
-                            var found = items.FirstOrDefault(r => r.Id == Rag);
+                            var found = items.FirstOrDefault(r => r.Id == selectedId);
                             if (found != null)
                             {
                                 AiManager.Instance.Repository = found;
@@ -272,17 +271,17 @@ namespace DeepSeekDeploy.Controls.Models
         }
 
 
-        private async void RegisterMyCustomMessage(DeleteAllData deleteAll)
+        private async void DeleteAllDataHandler(DeleteAllData deleteAll)
         {
-            bool flag = await Singleton<PopupTipHelper>.Instance.ShowConfirm(LanguageHelper.ShowMainWindowName, "是否确认删除全部记录？删除后无法恢复。");
-            if (flag)
+            bool confirmed = await Singleton<PopupTipHelper>.Instance.ShowConfirm(LanguageHelper.ShowMainWindowName, "是否确认删除全部记录？删除后无法恢复。");
+            if (confirmed)
             {
                 // Both are injected through the constructor; without them the confirmed request is
                 // dropped with no message.
                 if (DataDBCurd != null && freeSql != null)
                 {
-                    var bools = await DeleteAllDBDataAsync();
-                    if (bools)
+                    var deleted = await DeleteAllDBDataAsync();
+                    if (deleted)
                     {
                         await Singleton<PopupTipHelper>.Instance.ShowCancel(LanguageHelper.ShowMainWindowName, "删除成功！", "");
                         // The list is cleared in place so the default view, with its grouping,
@@ -351,20 +350,20 @@ namespace DeepSeekDeploy.Controls.Models
             // to assistant turns, Center items and empty texts are skipped. Example: 3 Right and 3
             // Left non-empty items give 6 messages.
             var ChatMessageList = new List<ChatMessage>();
-            foreach (var conversation in GatherSources)
+            foreach (var source in GatherSources)
             {
-                switch (conversation.IsLeftPosition)
+                switch (source.IsLeftPosition)
                 {
                     case DeepSeekDeployModels.Enum.RoleEnum.Right:
                         {
-                            if (!string.IsNullOrEmpty(conversation.UserItem.Content))
-                                ChatMessageList.Add(new ChatMessage(ChatRole.User, conversation.UserItem.Content));
+                            if (!string.IsNullOrEmpty(source.UserItem.Content))
+                                ChatMessageList.Add(new ChatMessage(ChatRole.User, source.UserItem.Content));
                         }
                         break;
                     case DeepSeekDeployModels.Enum.RoleEnum.Left:
                         {
-                            if (!string.IsNullOrEmpty(conversation.ReplyContent))
-                                ChatMessageList.Add(new ChatMessage(ChatRole.Assistant, conversation.ReplyContent));
+                            if (!string.IsNullOrEmpty(source.ReplyContent))
+                                ChatMessageList.Add(new ChatMessage(ChatRole.Assistant, source.ReplyContent));
                         }
                         break;
                     case DeepSeekDeployModels.Enum.RoleEnum.Center:
@@ -487,8 +486,8 @@ namespace DeepSeekDeploy.Controls.Models
                     // Blocks select and delete while the database work is in flight. It is cleared
                     // after the try block even on failure.
                     Switchover = true;
-                    var bools = await DeleteDBDataAsync(conversation);
-                    if (bools == true)
+                    var deleted = await DeleteDBDataAsync(conversation);
+                    if (deleted == true)
                     {
                         // The row is removed only after the database commit succeeds, so a failed
                         // delete leaves the list unchanged.
@@ -524,14 +523,14 @@ namespace DeepSeekDeploy.Controls.Models
             rightVM.IsDataloading = true;
             rightVM.SendModel?.CloseSelectedMode();
 
-            var _DataDb = await DataDBCurd.GetItemMessageAsync(conversation.Id);
-            if (_DataDb == null)
+            var storedMessages = await DataDBCurd.GetItemMessageAsync(conversation.Id);
+            if (storedMessages == null)
             {
                 rightVM.IsDataloading = false;
                 return false;
             }
 
-            var listData = await Singleton<ZipByteHelper>.Instance.DecompressAndDeserializeAsync<ObservableCollection<GatherSourceModel>>(_DataDb.Content);
+            var listData = await Singleton<ZipByteHelper>.Instance.DecompressAndDeserializeAsync<ObservableCollection<GatherSourceModel>>(storedMessages.Content);
             //这里的datas是传过来的 新的list集合
             if (listData == null)
             {
@@ -640,8 +639,8 @@ namespace DeepSeekDeploy.Controls.Models
             using var transaction = dbConn.BeginTransaction();
             try
             {
-                bool diaDeleted = await DataDBCurd.UpdateConversationAsync(conversation, transaction);
-                if (!diaDeleted)
+                bool diaUpdated = await DataDBCurd.UpdateConversationAsync(conversation, transaction);
+                if (!diaUpdated)
                 {
                     transaction.Rollback();
                     return false;
@@ -672,10 +671,10 @@ namespace DeepSeekDeploy.Controls.Models
             using var transaction = dbConn.BeginTransaction();
             try
             {
-                int msgUpdated = await DataDBCurd.DeleteAllAsync(transaction);
+                int msgDeleted = await DataDBCurd.DeleteAllAsync(transaction);
                 // Zero rows deleted still counts as success, so deleting an already-empty history
                 // reports success.
-                if (msgUpdated < 0)
+                if (msgDeleted < 0)
                 {
                     transaction.Rollback();
                     return false;
