@@ -25,10 +25,10 @@ namespace DeepSeekDeploy.Controls.Views
         {
             // Shared collection from the container; the same instance must be used everywhere for
             // scrolling to follow.
-            var _GatherSourceModel = SimpleIoc.Default.GetInstance<ObservableCollection<GatherSourceModel>>();
+            var gatherSources = SimpleIoc.Default.GetInstance<ObservableCollection<GatherSourceModel>>();
             // Loaded can fire repeatedly, so remove-then-add prevents duplicate handlers.
-            _GatherSourceModel.CollectionChanged -= GatherSource_CollectionChanged;
-            _GatherSourceModel.CollectionChanged += GatherSource_CollectionChanged;
+            gatherSources.CollectionChanged -= GatherSource_CollectionChanged;
+            gatherSources.CollectionChanged += GatherSource_CollectionChanged;
 
             AiManager.Instance.MessageAction -= AiMessageMethod;
             AiManager.Instance.MessageAction += AiMessageMethod;

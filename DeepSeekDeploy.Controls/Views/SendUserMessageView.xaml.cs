@@ -81,8 +81,8 @@ namespace DeepSeekDeploy.Controls.Views
         private void HandleSingleEnterPress()
         {
             // 在这里处理单个 Enter 键的逻辑，例如发送消息
-            SendUserMessageViewModel infoText = SimpleIoc.Default.GetInstance<SendUserMessageViewModel>();
-            infoText.SendMethod();
+            SendUserMessageViewModel viewModel = SimpleIoc.Default.GetInstance<SendUserMessageViewModel>();
+            viewModel.SendMethod();
         }
 
         private void MoreButton_Click(object sender, RoutedEventArgs e)

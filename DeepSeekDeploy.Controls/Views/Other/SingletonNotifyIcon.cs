@@ -92,19 +92,19 @@ namespace DeepSeekDeploy.Controls.Views.Other
             //托盘菜单
             ContextMenu notifyMenu = new ContextMenu { Width = 150 };
             MenuItem openMainWindow = new MenuItem { Header = "打开" };
-            MenuItem exit = new MenuItem { Header = "关于我们" };
-            MenuItem close = new MenuItem { Header = "退出" };
+            MenuItem aboutUs = new MenuItem { Header = "关于我们" };
+            MenuItem exit = new MenuItem { Header = "退出" };
             // The order of Add calls sets the menu order: open, settings, about us, then exit.
             MenuItem setUp = new MenuItem { Header = "设置" };
             notifyMenu.Items.Add(openMainWindow);
             notifyMenu.Items.Add(setUp);
+            notifyMenu.Items.Add(aboutUs);
             notifyMenu.Items.Add(exit);
-            notifyMenu.Items.Add(close);
-            setUp.Click += new RoutedEventHandler(MenuItemKey2_Click);
+            setUp.Click += new RoutedEventHandler(SetUpMenuItem_Click);
             //菜单项事件
-            openMainWindow.Click += new RoutedEventHandler(MenuItemKey1_Click);
-            close.Click += new RoutedEventHandler(MenuItemKey3_Click);
-            exit.Click += new RoutedEventHandler(MenuItemKey4_Click);
+            openMainWindow.Click += new RoutedEventHandler(OpenMainWindowMenuItem_Click);
+            exit.Click += new RoutedEventHandler(ExitMenuItem_Click);
+            aboutUs.Click += new RoutedEventHandler(AboutUsMenuItem_Click);
 
             // The menu is attached only after its items and handlers are wired.
             Instance.notifyIcon.ContextMenu = notifyMenu;
@@ -112,13 +112,13 @@ namespace DeepSeekDeploy.Controls.Views.Other
 
 
         //打开主界面
-        private void MenuItemKey1_Click(object sender, RoutedEventArgs e)
+        private void OpenMainWindowMenuItem_Click(object sender, RoutedEventArgs e)
         {
             ShowMainWindow();
         }
 
         //进入设置界面
-        private void MenuItemKey2_Click(object sender, RoutedEventArgs e)
+        private void SetUpMenuItem_Click(object sender, RoutedEventArgs e)
         {
             ShowMainWindow();
             if (SetUpDelegate != null)
@@ -128,7 +128,7 @@ namespace DeepSeekDeploy.Controls.Views.Other
         }
 
         //关于我们
-        private void MenuItemKey4_Click(object sender, RoutedEventArgs e)
+        private void AboutUsMenuItem_Click(object sender, RoutedEventArgs e)
         {
             // The main window is brought forward before the about delegate runs, so the about
             // window appears over it.
@@ -138,7 +138,7 @@ namespace DeepSeekDeploy.Controls.Views.Other
         }
 
         //退出应用程序
-        private void MenuItemKey3_Click(object sender, RoutedEventArgs e)
+        private void ExitMenuItem_Click(object sender, RoutedEventArgs e)
         {
             // Exit only invokes the host's delegate. Shutdown happens there, not here.
             if (ExitClose != null)

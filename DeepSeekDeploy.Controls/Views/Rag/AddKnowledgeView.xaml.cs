@@ -25,7 +25,7 @@ namespace DeepSeekDeploy.Controls.Views.Rag
         }
 
 
-        private void RepositoryListView_Loaded(object sender, RoutedEventArgs e)
+        private void AddKnowledgeView_Loaded(object sender, RoutedEventArgs e)
         {
             if (WindowHelper.TryGetWindowByName(AppNameHelper.OfficeAiMainViewName, out window))
             {
@@ -114,9 +114,7 @@ namespace DeepSeekDeploy.Controls.Views.Rag
         {
             if (addFileGrid == null) return false;
 
-            Point shishiPoint = new Point(e.X, e.Y);
-
-            Point windowPoint = Application.Current.MainWindow.PointToScreen(shishiPoint);
+            Point windowPoint = Application.Current.MainWindow.PointToScreen(e);
             Point listPoint = this.addFileGrid.PointFromScreen(windowPoint);
             Rect bounds = new Rect(0, 0, this.addFileGrid.ActualWidth, this.addFileGrid.ActualHeight);
 

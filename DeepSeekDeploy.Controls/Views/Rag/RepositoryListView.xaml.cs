@@ -156,9 +156,7 @@ namespace DeepSeekDeploy.Controls.Views.Rag
         {
             if (docList == null) return false;
 
-            Point shishiPoint = new Point(e.X, e.Y);
-
-            Point windowPoint = Application.Current.MainWindow.PointToScreen(shishiPoint);
+            Point windowPoint = Application.Current.MainWindow.PointToScreen(e);
             Point listPoint = this.docList.PointFromScreen(windowPoint);
             Rect bounds = new Rect(0, 0, this.docList.ActualWidth, this.docList.ActualHeight);
 
