@@ -47,12 +47,12 @@ namespace DeepSeekDeploy.Controls.Models
             SendModel.RefreshList();
             SendModel.RefreshListItem();
 
-            // Must be set before InitMethd, which dereferences it. A failed start of the store is
+            // Must be set before InitMethod, which dereferences it. A failed start of the store is
             // caught here, since nothing could catch it from this async void handler.
             RAGService = SimpleIoc.Default.GetInstance<IRAGService>();
             try
             {
-                await InitMethd();
+                await InitMethod();
             }
             catch (Exception)
             {
@@ -60,7 +60,7 @@ namespace DeepSeekDeploy.Controls.Models
         }
 
         private IRAGService RAGService { get; set; }
-        public async Task InitMethd()
+        public async Task InitMethod()
         {
             await RAGService.InitAsync();
             // The service is handed to AiManager only after InitAsync succeeds. If InitAsync

@@ -94,7 +94,7 @@ namespace DeepSeekDeploy.Controls.Models.Rag
         public ICommand StartVectorCommand { get; set; }
 
         public Action AddRagAction { get; set; }
-        public Action AnewBingAction { get; set; }
+        public Action AnewBindAction { get; set; }
 
         AsyncTaskQueue Queue { get; set; }
 
@@ -377,7 +377,7 @@ namespace DeepSeekDeploy.Controls.Models.Rag
 
             var item = await HandyControl.Controls.Dialog.Show<Controls.Views.Rag.AddKnowledgeView>(LanguageHelper.ShowMainWindowName).GetResultAsync<(string, string)>();
             // Runs whether the dialog was confirmed or cancelled.
-            AnewBingAction?.Invoke();
+            AnewBindAction?.Invoke();
 
             // An empty name means the dialog was cancelled or closed, so no knowledge base is
             // created.
@@ -504,8 +504,8 @@ namespace DeepSeekDeploy.Controls.Models.Rag
                 // The file dialog offers no xlsx option, and ReadExcelTextAsync returns an empty
                 // list.
                 case ".xlsx":
-                    List<string> ReaExcelText = await ReadExcelTextAsync(fileInfo);
-                    return string.Join("\n", ReaExcelText);
+                    List<string> excelLines = await ReadExcelTextAsync(fileInfo);
+                    return string.Join("\n", excelLines);
 
                 case ".pdf":
                     return ReadPdfText(path);

@@ -64,8 +64,8 @@ namespace DeepSeekDeploy.Controls.Views.Rag
             Vm.AddRagAction -= AddRagMethod;
             Vm.AddRagAction += AddRagMethod;
 
-            Vm.AnewBingAction -= AnewBingList;
-            Vm.AnewBingAction += AnewBingList;
+            Vm.AnewBindAction -= AnewBindList;
+            Vm.AnewBindAction += AnewBindList;
 
             // With no repositories both scroll arrows start hidden.
             if (Vm.Repositories.Count <= 0)
@@ -79,7 +79,7 @@ namespace DeepSeekDeploy.Controls.Views.Rag
         /// Unregistering and registering again rebinds the main-window drop target after the list
         /// changes.
         /// </summary>
-        public void AnewBingList()
+        public void AnewBindList()
         {
             if (window != null)
             {
@@ -216,7 +216,7 @@ namespace DeepSeekDeploy.Controls.Views.Rag
 
 
 
-            // The drop target is rebound the same way as in AnewBingList.
+            // The drop target is rebound the same way as in AnewBindList.
             if (window != null)
             {
                 uACFileDroper.Unregister(window);
