@@ -36,16 +36,14 @@ namespace DeepSeekDeploy.Controls
             OnlineChatClientConfig config = JsonSerializer.Deserialize<OnlineChatClientConfig>(json);
 
             // Only model, key and URL are carried over into the client config.
-            var temp = new ChatGptChatClientConfig()
+            // The cache is assigned last, so a failed read or parse leaves it null and the next
+            // call retries.
+            s_ChatGptChatConfig_free = new ChatGptChatClientConfig()
             {
                 Model = config.Model,
                 ApiKey = config.ApiKey,
                 Url = config.Url,
             };
-
-            // The cache is assigned last, so a failed read or parse leaves it null and the next
-            // call retries.
-            s_ChatGptChatConfig_free = temp;
         }
 
         /// <summary>

@@ -287,8 +287,7 @@ namespace DeepSeekDeploy.Controls.Models
 
             // SendModel gets a copy of the file list; the start page's own files and their text
             // are cleared once sent, so the next new chat starts without them.
-            ObservableCollection<string> uploadedFiles = new ObservableCollection<string>(UploadedFiles);
-            SendModel.UploadedFiles = uploadedFiles;
+            SendModel.UploadedFiles = new ObservableCollection<string>(UploadedFiles);
             SendModel.FileMessage = FileMessage;
             SendModel.SendMessage = SendMessage;
             SendModel.SendMethod();
