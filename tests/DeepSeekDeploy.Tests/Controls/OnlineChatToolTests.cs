@@ -11,7 +11,7 @@ namespace DeepSeekDeploy.Tests.Controls
     public class OnlineChatToolTests
     {
         /// <summary>
-        /// J7: the "Auto" model's client comes from the config object that OssHelper reads; here the
+        /// The "Auto" model's client comes from the config object that OssHelper reads; here the
         /// OSS stand-in's folder holds it and its Url is the local Ollama stand-in.
         /// </summary>
         [Fact]
