@@ -219,7 +219,7 @@ namespace DeepSeekDeploy.Controls.Models
             {
                 if (AiManager.Instance.InProduction)
                 {
-                    await Singleton<PopupTipHelper>.Instance.ShowCancel("OfficeAiMain", "正在生成中，请等待生成完成后再操作！", "");
+                    await Singleton<PopupTipHelper>.Instance.ShowCancel(LanguageHelper.ShowMainWindowName, "正在生成中，请等待生成完成后再操作！", "");
                     return;
                 }
             }
@@ -312,7 +312,7 @@ namespace DeepSeekDeploy.Controls.Models
                 // rejected so two loads cannot race on GatherSources.
                 if (Switchover)
                 {
-                    await Singleton<PopupTipHelper>.Instance.ShowCancel("OfficeAiMain", "操作太快请稍后再试。", "");
+                    await Singleton<PopupTipHelper>.Instance.ShowCancel(LanguageHelper.ShowMainWindowName, "操作太快请稍后再试。", "");
                     return;
                 }
                 // Clicking the already-selected item skips reloading but still rebuilds the
@@ -321,7 +321,7 @@ namespace DeepSeekDeploy.Controls.Models
                 {
                     if (AiManager.Instance.InProduction)
                     {
-                        var isOk = await Singleton<PopupTipHelper>.Instance.ShowConfirm("OfficeAiMain", "正在生成中是否确认取消?");
+                        var isOk = await Singleton<PopupTipHelper>.Instance.ShowConfirm(LanguageHelper.ShowMainWindowName, "正在生成中是否确认取消?");
                         if (isOk)
                         {
                             // Generation is cancelled before switching, so the running reply does
@@ -475,12 +475,12 @@ namespace DeepSeekDeploy.Controls.Models
             {
                 if (Switchover)
                 {
-                    await Singleton<PopupTipHelper>.Instance.ShowCancel("OfficeAiMain", "操作太快请稍后再试。", "");
+                    await Singleton<PopupTipHelper>.Instance.ShowCancel(LanguageHelper.ShowMainWindowName, "操作太快请稍后再试。", "");
                     return;
                 }
 
                 conversation.IsItemShowPopup = false;
-                var isOk = await Singleton<PopupTipHelper>.Instance.ShowConfirm("OfficeAiMain", "是否确认删除记录？删除后无法恢复。");
+                var isOk = await Singleton<PopupTipHelper>.Instance.ShowConfirm(LanguageHelper.ShowMainWindowName, "是否确认删除记录？删除后无法恢复。");
                 if (isOk)
                 {
                     // Blocks select and delete while the database work is in flight. It is cleared

@@ -381,7 +381,7 @@ namespace DeepSeekDeploy.Controls.Models
             // shared token source in AiManager.
             if (AiManager.Instance.InProduction)
             {
-                if (await PopupTipHelper.Instance.ShowConfirm("OfficeAiMain", "正在生成中是否确认取消?"))
+                if (await PopupTipHelper.Instance.ShowConfirm(LanguageHelper.ShowMainWindowName, "正在生成中是否确认取消?"))
                 {
                     AiManager.Instance.cts.Cancel();
                 }
