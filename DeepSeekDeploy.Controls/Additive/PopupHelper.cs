@@ -74,10 +74,10 @@ public static class PopupHelper
                 comboBoxPosition = source.CompositionTarget.TransformFromDevice.Transform(comboBoxPosition);
             }
             // 计算ComboBox下方剩余空间（工作区底边 - ComboBox底部）
-            double topSpace = SystemParameters.WorkArea.Bottom - comboBoxPosition.Y;
+            double bottomSpace = SystemParameters.WorkArea.Bottom - comboBoxPosition.Y;
 
             // 动态设置下拉方向
-            if (topSpace < contentHeight + 10) // 预留10px安全距离
+            if (bottomSpace < contentHeight + 10) // 预留10px安全距离
             {
                 popup.Placement = PlacementMode.Top;
                 popup.VerticalOffset = -5; // 调整上方偏移间距
