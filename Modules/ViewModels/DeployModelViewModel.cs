@@ -5,7 +5,6 @@ using AiHub.Models;
 using DeepSeekDeploy.Analysis;
 using DeepSeekDeploy.Controls;
 using DeepSeekDeploy.Controls.Enums;
-using DeepSeekDeploy.Controls.Helper;
 using DeepSeekDeploy.Controls.Helpers;
 using DeepSeekDeploy.Controls.Models;
 using DeepSeekDeploy.Controls.Toast;

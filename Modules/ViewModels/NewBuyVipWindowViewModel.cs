@@ -9,12 +9,10 @@ using Torlavex.AppBase;
 using Torlavex.Models.App;
 using Torlavex.UI.Mvvm;
 using Modules.Controls;
-using Modules.InternetServer;
 using Torlavex.AppBase.Pay;
 using Modules.Goods;
 using Modules.Helpers;
 using Modules.Tools;
-using Modules.Pay;
 using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 
 namespace Modules.ViewModels

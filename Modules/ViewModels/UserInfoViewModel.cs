@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Modules.Agents.ViewModels.MessageBoxes.UserInfos;
 using Modules.Helpers;
-using Modules.Models.UserInfos;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torlavex.AppBase;
