@@ -1,7 +1,6 @@
 using AiHub;
 using Modules.Views;
 using Torlavex.AppBase;
-using Torlavex.Common.Helper;
 using System.Windows;
 using DeepSeekDeploy.Resources;
 using AiHub.Models;

@@ -1,9 +1,7 @@
-using DeepSeekDeploy.Analysis.Enums;
 using Modules.Views;
 using Torlavex.AppBase;
 using Torlavex.AppBase.Common;
 using Torlavex.AppBase.Pay;
-using Torlavex.AppBase.Web;
 using System;
 using System.Windows;
 

@@ -6,7 +6,6 @@ using Torlavex.AppBase.Account;
 using Torlavex.Common;
 using Torlavex.Models.App;
 using Torlavex.UI.Mvvm;
-using Torlavex.UI.WPFEx;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -14,7 +14,6 @@ using Modules.Config;
 using Modules.Helpers;
 using Torlavex.AppBase;
 using Torlavex.AppBase.Account;
-using Torlavex.AppBase.Pay.Payment;
 using Torlavex.UI.Mvvm;
 using System;
 using System.Collections.ObjectModel;

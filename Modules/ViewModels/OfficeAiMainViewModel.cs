@@ -16,7 +16,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using HandyControl.Controls;
-using HandyControl.Tools;
 using HandyControl.Tools.Extension;
 using AiHub.Models;
 using Common.Ai;

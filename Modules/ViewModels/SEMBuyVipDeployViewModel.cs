@@ -1,6 +1,5 @@
 using Common.Ai;
 using GalaSoft.MvvmLight.Messaging;
-using HandyControl.Interactivity;
 using Torlavex.AppBase;
 using Torlavex.Common;
 using Torlavex.Models.App;

@@ -1,4 +1,3 @@
-using Torlavex.UI.Controls;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -1,4 +1,3 @@
-using HandyControl.Tools;
 using System.Windows;
 using System.Windows.Controls;
 

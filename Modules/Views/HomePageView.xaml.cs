@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using static DeepSeekDeploy.Analysis.ReciprocalLogic;
 
 namespace Modules.Views
 {

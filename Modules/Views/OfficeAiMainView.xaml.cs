@@ -1,10 +1,8 @@
 using DeepSeekDeploy.Event;
 using DeepSeekDeploy.Modules.Tools;
-using DeepSeekDeploy.Resources.Helpers;
 using Modules.ViewModels;
 using Torlavex.Common;
 using Torlavex.UI;
-using Torlavex.UI.AutoUpgrade;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System;
-using DeepSeekDeploy.Resources.Helpers;
 
 namespace Modules.Views
 {
