@@ -1,4 +1,4 @@
-namespace CommonModel
+namespace Modules.Models
 {
     /// <summary>
     /// 进度窗口展示的模型（DeepSeekView.DeepSeek）

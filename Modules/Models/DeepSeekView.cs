@@ -1,4 +1,3 @@
-using CommonModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ToastHelper = HandyControl.Controls.Toast;
 

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Automation;
 
-namespace DeepSeekDeploy.Modules.Tools
+namespace Modules.Tools
 {
     /// <summary>
     /// 全局划词: watches the mouse in every program; when a drag or a double click ends in another

@@ -1,5 +1,5 @@
 using DeepSeekDeploy.Event;
-using DeepSeekDeploy.Modules.Tools;
+using Modules.Tools;
 using Modules.ViewModels;
 using Torlavex.Common;
 using Torlavex.UI;
