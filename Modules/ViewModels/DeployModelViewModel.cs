@@ -42,7 +42,7 @@ namespace Modules.ViewModels
         private string gPUMemory;
 
         [ObservableProperty]
-        private long totalLenght = 0;
+        private long totalLength = 0;
         [ObservableProperty]
         private string downloadButtonContent = "立即部署";
         [ObservableProperty]
@@ -228,11 +228,11 @@ namespace Modules.ViewModels
                 }
 
                 ModelVm.Instance.CurrentModelItem = item;
-                // The item is marked Pending before the payment check. StartDepoly sets it back to
+                // The item is marked Pending before the payment check. StartDeploy sets it back to
                 // NotInstalled if the user declines.
                 ModelVm.Instance.CurrentModelItem.State = ModelPullState.Pending;
 
-                await StartDepoly(ModelVm.Instance.CurrentModelItem);
+                await StartDeploy(ModelVm.Instance.CurrentModelItem);
                 return;
             }
 
@@ -243,7 +243,7 @@ namespace Modules.ViewModels
             }
         }
 
-        private Task StartDepoly(ModelItem model)
+        private Task StartDeploy(ModelItem model)
         {
             // Non-VIP users must get through the VIP view before anything is downloaded. Cached
             // pay orders are cleared first so the view starts fresh.

@@ -42,7 +42,7 @@ namespace Modules.ViewModels
         private bool modelNameVisibility;
 
         [ObservableProperty]
-        private long totalLenght;
+        private long totalLength;
 
         [ObservableProperty]
         private string downloadSpeed;
@@ -202,7 +202,7 @@ namespace Modules.ViewModels
                   var res = new ConfirmDialog(Application.Current.MainWindow, "正在下载中，确认取消下载？", "取消下载", "继续下载").ShowDialog();
                   if (!res.Value) return;
                      // Cancel only acts when a download was started in this session, because
-                     // currentModelName is set by StartDepoly. Once the dialog is confirmed, the
+                     // currentModelName is set by StartDeploy. Once the dialog is confirmed, the
                      // state is later updated through the progress callback.
                      if (!string.IsNullOrEmpty(currentModelName))
                      {
@@ -239,7 +239,7 @@ namespace Modules.ViewModels
                     // null if no model name matched there, and then nothing is deployed.
                     if (ModelVm.Instance.CurrentModelItem == null) return;
                     AnalysisReportHelper.Report_ModelDownloadCount(ModelVm.Instance.CurrentModelItem.Info.Name);
-                  await StartDepoly(ModelVm.Instance.CurrentModelItem);
+                  await StartDeploy(ModelVm.Instance.CurrentModelItem);
               }
         }
 
@@ -310,7 +310,7 @@ namespace Modules.ViewModels
         /// through to the download below. Depending on the A/B test role, the pay window is
         /// preceded by the download-progress dialog.
         /// </summary>
-        Task StartDepoly(ModelItem model)
+        Task StartDeploy(ModelItem model)
         {
             if (!AppManager.Current.Account.User.IsVip)
             {
@@ -378,7 +378,7 @@ namespace Modules.ViewModels
             {
                 AnalysisReportHelper.Report_ModelStartDownload(ModelVm.Instance.Manager.DownloadSourceType, model.Info.Name);
                 // The retry loop runs on the UI thread because it sets bound properties
-                // (DownloadState, DownloadButtonContent, TotalLenght) between awaits.
+                // (DownloadState, DownloadButtonContent, TotalLength) between awaits.
                 Application.Current.Dispatcher.Invoke(async () =>
                 {
                     for (int i = 0; i < 3; i++)
@@ -396,7 +396,7 @@ namespace Modules.ViewModels
                                 string modelName = model.Info.Name;
                                 currentModelName = modelName;
                                 long totalLength = await ModelVm.Instance.Manager.GetTotalDownloadLength(modelName);
-                                TotalLenght = totalLength;
+                                TotalLength = totalLength;
                                 await ModelVm.Instance.Manager.OneClickDeployAsync(modelName, ModelVm.Instance.ProgressCallback);
                             }
                         }

@@ -23,11 +23,11 @@ namespace Modules.Views
         public HomePageView()
         {
             InitializeComponent();
-            this.Loaded += HomeAPageView_Loaded;
+            this.Loaded += HomePageView_Loaded;
             AppManager.Current.Account.UserChanged += Account_UserChanged;
         }
 
-        private void HomeAPageView_Loaded(object sender, RoutedEventArgs e)
+        private void HomePageView_Loaded(object sender, RoutedEventArgs e)
         {
             // The invoicing button is shown only to VIP users on the MicroCopilot platform; any
             // other combination hides it.
