@@ -18,10 +18,9 @@ namespace Modules.Tools
             // Any bad path or URI format gives null instead of an exception.
             try
             {
-                string picPath = path;
                 BitmapImage bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
-                bitmapImage.UriSource = new Uri(picPath);
+                bitmapImage.UriSource = new Uri(path);
                 bitmapImage.EndInit();
                 return bitmapImage;
             }
@@ -72,8 +71,7 @@ namespace Modules.Tools
                 bitImg.BeginInit();
                 bitImg.StreamSource = ms;
                 bitImg.EndInit();
-                ImageSource imageSource = bitImg;
-                return imageSource;
+                return bitImg;
             }
             catch (Exception)
             {

@@ -132,8 +132,7 @@ namespace Modules.ViewModels
             CPUCore = Config.Config.CPUCore.ToString();
             // Memory is rounded to whole GB, so 15.6 shows as "16GB". GPU memory keeps two
             // decimals, so 7.999 shows as "8.00GB".
-            var TotalMemory_round = Math.Round(Config.Config.TotalMemory, 0);
-            TotalMemory = TotalMemory_round.ToString() + "GB";
+            TotalMemory = Math.Round(Config.Config.TotalMemory, 0).ToString() + "GB";
             GPUMemory = Config.Config.GPUMemory.ToString("0.00") + "GB";
 
             // The tiers are checked from largest to smallest and the first match wins. The lower
@@ -280,7 +279,7 @@ namespace Modules.ViewModels
                         {
                             var modelName = model.Info.Name;
                             DownloadButtonContent = "下载中 0%";
-                            var res = await ModelVm.Instance.Manager.GetTotalDownloadLength(modelName);
+                            await ModelVm.Instance.Manager.GetTotalDownloadLength(modelName);
 
                             await ModelVm.Instance.Manager.OneClickDeployAsync(modelName, ModelVm.Instance.ProgressCallback);
                             // The loop ends on the first attempt that doesn't throw.

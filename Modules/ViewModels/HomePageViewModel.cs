@@ -395,8 +395,7 @@ namespace Modules.ViewModels
                             {
                                 string modelName = model.Info.Name;
                                 currentModelName = modelName;
-                                long totalLength = await ModelVm.Instance.Manager.GetTotalDownloadLength(modelName);
-                                TotalLength = totalLength;
+                                TotalLength = await ModelVm.Instance.Manager.GetTotalDownloadLength(modelName);
                                 await ModelVm.Instance.Manager.OneClickDeployAsync(modelName, ModelVm.Instance.ProgressCallback);
                             }
                         }

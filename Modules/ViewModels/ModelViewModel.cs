@@ -64,8 +64,7 @@ namespace Modules.ViewModels
         private void Config_ComputerInfoChanged()
         {
             CPUCore = Modules.Config.Config.CPUCore.ToString();
-            var tmTotalMemory = Math.Round(Modules.Config.Config.TotalMemory, 0);
-            TotalMemory = tmTotalMemory.ToString() + "GB";
+            TotalMemory = Math.Round(Modules.Config.Config.TotalMemory, 0).ToString() + "GB";
             GPUMemory = Modules.Config.Config.GPUMemory.ToString("0.00") + "GB";
 
             // Tiers are checked from largest to smallest, so a machine gets the highest size limit
