@@ -8,8 +8,8 @@ namespace Modules.Helpers
         /// <summary>
         /// One HttpClient for the whole process, created on first use.
         /// </summary>
-        public static HttpClient Client => s_r_client.Value;
+        public static HttpClient Client => s_client.Value;
 
-        private static readonly Lazy<HttpClient> s_r_client = new Lazy<HttpClient>(() => new HttpClient());
+        private static readonly Lazy<HttpClient> s_client = new Lazy<HttpClient>(() => new HttpClient());
     }
 }

@@ -90,8 +90,8 @@ namespace Modules.Helpers
 
                         File.WriteAllText(configFilePath, defaultConfig);
                     }
-                    string configJson1 = File.ReadAllText(configFilePath);
-                    JObject config = JsonConvert.DeserializeObject<JObject>(configJson1);
+                    string configText = File.ReadAllText(configFilePath);
+                    JObject config = JsonConvert.DeserializeObject<JObject>(configText);
                     // Only settings.ollamaModel is overwritten. Any error, such as a missing
                     // settings node, is shown and the client is not opened.
                     config["settings"]["ollamaModel"] = openModel.Info.Name;

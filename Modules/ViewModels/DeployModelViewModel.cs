@@ -316,15 +316,15 @@ namespace Modules.ViewModels
             else
             {
                 // This filters the manager's full model list, not the list currently shown.
-                var models_width_group = new ObservableCollection<ModelItem>(ModelVm.Instance.Manager.Models.Where(m => m.Info.Group == group));
-                var recommendedModels = models_width_group.Where(m => m.Info.Size <= size).OrderByDescending(m => m.Info.Size);
+                var models_with_group = new ObservableCollection<ModelItem>(ModelVm.Instance.Manager.Models.Where(m => m.Info.Group == group));
+                var recommendedModels = models_with_group.Where(m => m.Info.Size <= size).OrderByDescending(m => m.Info.Size);
                 foreach (var model in recommendedModels)
                 {
                     model.IsRecommend = true;
                     continue;
                 }
 
-                var otherModels = models_width_group.Where(m => m.Info.Size > size);
+                var otherModels = models_with_group.Where(m => m.Info.Size > size);
                 var combinedModels = recommendedModels.Concat(otherModels);
 
                 var firstModel = combinedModels.FirstOrDefault();

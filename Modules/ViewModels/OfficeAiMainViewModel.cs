@@ -38,7 +38,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
     #region RagService
 
     /// <summary>
-    /// Resolved from the IoC container in LoadedAsync; InitMethd must not run before that
+    /// Resolved from the IoC container in LoadedAsync; InitMethod must not run before that
     /// assignment.
     /// </summary>
     private IRAGService RAGService { get; set; }
@@ -53,7 +53,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
     /// Initializes the RAG service first and only then publishes it through AiManager, so other
     /// code never sees an uninitialized service.
     /// </summary>
-    public async Task InitMethd()
+    public async Task InitMethod()
     {
         await RAGService.InitAsync();
         AiManager.Instance.RAGService = RAGService;
@@ -202,7 +202,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
         // void handler.
         try
         {
-            await InitMethd();
+            await InitMethod();
         }
         catch (Exception)
         {
@@ -219,7 +219,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
         int coreCount = 0;
         double totalMemory = 0;
         double totalGPUMemory = 0;
-        string GPUName = string.Empty;
+        string gpuName = string.Empty;
         await Task.Run(() =>
         {
             try
@@ -257,7 +257,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
             {
                 using Factory1 factory = new Factory1();
                 using Adapter adapter = factory.GetAdapter(0);
-                GPUName = adapter.Description.Description;
+                gpuName = adapter.Description.Description;
                 // Only adapter 0 is read. For example, 25,769,803,776 bytes / 1,048,576 = 24,576
                 // MB, then / 1024.0 = 24.0 GB.
                 totalGPUMemory = (long)adapter.Description.DedicatedVideoMemory / (1024 * 1024) / 1024.0; // 转换为 GB
@@ -274,7 +274,7 @@ public partial class OfficeAiMainViewModel : GalaSoft.MvvmLight.ObservableObject
         Config.Config.CPUCore = coreCount;
         Config.Config.TotalMemory = totalMemory;
         Config.Config.GPUMemory = totalGPUMemory;
-        Config.Config.GPUName = GPUName;
+        Config.Config.GPUName = gpuName;
         Config.Config.InvokeComputerInfoChanged();
         Config.Config.IsModelViewModelLoaded = true;
     }

@@ -51,28 +51,28 @@ public class SelectionActionViewModel : ViewModelBase
 
         // Matched by type name string, so renaming SelectionActionView stops the toolbar from
         // being hidden.
-        var mainWindow = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.GetType().Name == "SelectionActionView");
-        mainWindow?.Hide();
+        var toolbarWindow = Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.GetType().Name == "SelectionActionView");
+        toolbarWindow?.Hide();
 
-        var om = Application.Current.Windows.OfType<OfficeAiMainView>().FirstOrDefault();
-        if (om == null)
+        var chatWindow = Application.Current.Windows.OfType<OfficeAiMainView>().FirstOrDefault();
+        if (chatWindow == null)
         {
-            om = new OfficeAiMainView();
-            om.Show();
+            chatWindow = new OfficeAiMainView();
+            chatWindow.Show();
         }
         else
         {
-            if (om.WindowState == WindowState.Minimized)
-                om.WindowState = WindowState.Normal;
-            om.Show(); // closing the chat window only hides it
-            om.Activate();
+            if (chatWindow.WindowState == WindowState.Minimized)
+                chatWindow.WindowState = WindowState.Normal;
+            chatWindow.Show(); // closing the chat window only hides it
+            chatWindow.Activate();
         }
 
-        var m = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<OfficeAiMainViewModel>();
+        var mainViewModel = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<OfficeAiMainViewModel>();
         // The selection goes into the input shown: the start page's before the first message,
         // the dialogue's after it.
-        var right = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<AppRightViewModel>();
-        if (right.IsShowDialogue) GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<SendUserMessageViewModel>().SendMessage = SelectedText;
-        else right.SendMessage = SelectedText;
+        var rightViewModel = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<AppRightViewModel>();
+        if (rightViewModel.IsShowDialogue) GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<SendUserMessageViewModel>().SendMessage = SelectedText;
+        else rightViewModel.SendMessage = SelectedText;
     }
 }
