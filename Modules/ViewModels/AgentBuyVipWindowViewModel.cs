@@ -133,7 +133,7 @@ namespace Modules.ViewModels
         /// <summary>
         /// 关闭命令
         /// </summary>
-        public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler);
+        public ICommand CloseCommand => EnsureCommand(CloseCommandHandler);
         private void LoadedCommandHandler(Window window)
         {
             Window = window;
@@ -149,14 +149,14 @@ namespace Modules.ViewModels
         }
         private string[] GetItemPriceById() => AllGoods.GetPermanentNormalGoods();
 
-        private void ClsoeCommandHandler()
+        private void CloseCommandHandler()
         {
             if (IsShowConfirm)
             {
                 CloseVipConfirmDialog confirm = new CloseVipConfirmDialog(Window);
-                var _res = confirm.ShowDialog();
+                var result = confirm.ShowDialog();
                 // ShowDialog returns a nullable bool; a null result would throw on this cast.
-                if ((bool)_res)
+                if ((bool)result)
                 {
                     Window?.Close();
                 }
@@ -173,21 +173,21 @@ namespace Modules.ViewModels
             // path as the close button.
             if (AppManager.Current.Account.User.IsVip)
             {
-                ClsoeCommandHandler();
+                CloseCommandHandler();
             }
         }
         #endregion
         private void _dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            CaculateTime();
+            CalculateTime();
         }
-        private void CaculateTime()
+        private void CalculateTime()
         {
             // The target is 23:59:59 today, so the countdown resets every day and reads
             // 00:00:00.000 just before midnight.
-            DateTime now = DateTime.Today.Add(new TimeSpan(23, 59, 59));
-            DateTime nowA = DateTime.Now;
-            TimeSpan timeSpan = now - nowA;
+            DateTime endTime = DateTime.Today.Add(new TimeSpan(23, 59, 59));
+            DateTime now = DateTime.Now;
+            TimeSpan timeSpan = endTime - now;
             int day = timeSpan.Days;
             int hour = timeSpan.Hours;
             int minutes = timeSpan.Minutes;

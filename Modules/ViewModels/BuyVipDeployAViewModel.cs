@@ -82,10 +82,10 @@ public class BuyVipDeployAViewModel : LoadQrcodeBase
 
     private void _dispatcherTimer_Tick(object sender, EventArgs e)
     {
-        CaculateTime();
+        CalculateTime();
     }
 
-    private void CaculateTime()
+    private void CalculateTime()
     {
         // The target is one second before midnight, so at 10:00:00 the display reads 13:59:59.000
         // and it reaches zero at 23:59:59, not 00:00.
@@ -181,7 +181,7 @@ public class BuyVipDeployAViewModel : LoadQrcodeBase
 
     public ICommand LoadedCommand => EnsureCommand<Window>(LoadedCommandHandler);
     public ICommand LoginCommand => EnsureCommand(LoginCommandHandler);
-    public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler);
+    public ICommand CloseCommand => EnsureCommand(CloseCommandHandler);
 
     private void LoadedCommandHandler(Window window)
     {
@@ -208,7 +208,7 @@ public class BuyVipDeployAViewModel : LoadQrcodeBase
     /// Closes first, then opens the retention window only for users who are not VIP, so a user who
     /// just became VIP gets no retention offer.
     /// </summary>
-    private void ClsoeCommandHandler()
+    private void CloseCommandHandler()
     {
         if (Window != null)
         {
@@ -225,7 +225,7 @@ public class BuyVipDeployAViewModel : LoadQrcodeBase
         await AppManager.Current.Account.LoginAsync();
         if (AppManager.Current.Account.User.IsVip)
         {
-            ClsoeCommandHandler();
+            CloseCommandHandler();
         }
     }
 }

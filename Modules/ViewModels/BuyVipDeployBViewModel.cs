@@ -83,10 +83,10 @@ public class BuyVipDeployBViewModel : LoadQrcodeBase
 
     private void _dispatcherTimer_Tick(object sender, EventArgs e)
     {
-        CaculateTime();
+        CalculateTime();
     }
 
-    private void CaculateTime()
+    private void CalculateTime()
     {
         // The target is one second before midnight, so at 10:00:00 the display reads 13:59:59.000
         // and it reaches zero at 23:59:59, not 00:00.
@@ -182,7 +182,7 @@ public class BuyVipDeployBViewModel : LoadQrcodeBase
 
     public ICommand LoadedCommand => EnsureCommand<Window>(LoadedCommandHandler);
     public ICommand LoginCommand => EnsureCommand(LoginCommandHandler);
-    public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler);
+    public ICommand CloseCommand => EnsureCommand(CloseCommandHandler);
 
     private void LoadedCommandHandler(Window window)
     {
@@ -206,7 +206,7 @@ public class BuyVipDeployBViewModel : LoadQrcodeBase
         return AllGoods.GetPermanentNormalGoods();
     }
 
-    private void ClsoeCommandHandler()
+    private void CloseCommandHandler()
     {
         // The window closes only if the dialog returns true; a false or a closed dialog keeps it
         // open.
@@ -226,7 +226,7 @@ public class BuyVipDeployBViewModel : LoadQrcodeBase
         await AppManager.Current.Account.LoginAsync();
         if (AppManager.Current.Account.User.IsVip)
         {
-            ClsoeCommandHandler();
+            CloseCommandHandler();
         }
     }
 }

@@ -97,7 +97,7 @@ public class CloseRetentionAViewModel : LoadQrcodeBase
         _dispatcherTimer.Tick += new EventHandler(_dispatcherTimer_Tick);
         _dispatcherTimer.Start();
         // Without this first call the digits show "0" until the first tick, about 41 ms later.
-        CaculateTime(); // 初始化时立即显示正确时间
+        CalculateTime(); // 初始化时立即显示正确时间
     }
 
     public override string WindowName => "挽留窗口A";
@@ -158,7 +158,7 @@ public class CloseRetentionAViewModel : LoadQrcodeBase
 
     public ICommand LoadedCommand => EnsureCommand<Window>(LoadedCommandHandler);
     public ICommand LoginCommand => EnsureCommand(LoginCommandHandler);
-    public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler);
+    public ICommand CloseCommand => EnsureCommand(CloseCommandHandler);
 
     private void LoadedCommandHandler(Window window)
     {
@@ -182,10 +182,10 @@ public class CloseRetentionAViewModel : LoadQrcodeBase
 
     private void _dispatcherTimer_Tick(object sender, EventArgs e)
     {
-        CaculateTime();
+        CalculateTime();
     }
 
-    private void CaculateTime()
+    private void CalculateTime()
     {
         // 每次计算剩余时间
         TimeSpan remainingTime = _countdownEndTime - DateTime.Now;
@@ -209,7 +209,7 @@ public class CloseRetentionAViewModel : LoadQrcodeBase
         FourthNum = string.Format("{0:D3}", remainingMilliseconds);
     }
 
-    private void ClsoeCommandHandler()
+    private void CloseCommandHandler()
     {
         if (Window != null)
         {
@@ -226,7 +226,7 @@ public class CloseRetentionAViewModel : LoadQrcodeBase
             // user is VIP; this requires the window to have been opened with ShowDialog.
             Window.DialogResult = true;
 
-            ClsoeCommandHandler();
+            CloseCommandHandler();
         }
     }
 }

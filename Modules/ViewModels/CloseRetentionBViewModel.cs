@@ -102,7 +102,7 @@ public class CloseRetentionBViewModel : LoadQrcodeBase
 		_dispatcherTimer.Start();
 		// Fill the digits right away so the first frame does not show the "0" defaults while
 		// waiting for the first tick.
-		CaculateTime();
+		CalculateTime();
 	}
 
 	public override string WindowName => "挽留窗口B";
@@ -194,7 +194,7 @@ public class CloseRetentionBViewModel : LoadQrcodeBase
 
 	public ICommand LoginCommand => EnsureCommand(LoginCommandHandler, null, "LoginCommand");
 
-	public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler, null, "CloseCommand");
+	public ICommand CloseCommand => EnsureCommand(CloseCommandHandler, null, "CloseCommand");
 
 	private void LoadedCommandHandler(Window window)
 	{
@@ -220,10 +220,10 @@ public class CloseRetentionBViewModel : LoadQrcodeBase
 
 	private void _dispatcherTimer_Tick(object sender, EventArgs e)
 	{
-		CaculateTime();
+		CalculateTime();
 	}
 
-	private void CaculateTime()
+	private void CalculateTime()
 	{
 		TimeSpan remaining = _countdownEndTime - DateTime.Now;
 		// Clamp to zero so the display stops at all zeros instead of showing negative parts.
@@ -242,7 +242,7 @@ public class CloseRetentionBViewModel : LoadQrcodeBase
 		ThirdNum = $"{seconds:D2}";
 		FourthNum = $"{milliseconds:D3}";
 	}
-	private void ClsoeCommandHandler()
+	private void CloseCommandHandler()
 	{
 		if (base.Window != null)
 		{
@@ -259,7 +259,7 @@ public class CloseRetentionBViewModel : LoadQrcodeBase
 			// DialogResult is set before closing so the caller sees a successful result. It only
 			// works if the window was shown with ShowDialog.
 			base.Window.DialogResult = true;
-			ClsoeCommandHandler();
+			CloseCommandHandler();
 		}
 
 

@@ -52,10 +52,10 @@ namespace Modules.ViewModels
 
         private void _dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            CaculateTime();
+            CalculateTime();
         }
 
-        private void CaculateTime()
+        private void CalculateTime()
         {
             // The countdown ends at 23:59:59 today, not at midnight, so right after that moment
             // the span is negative.
@@ -161,7 +161,7 @@ namespace Modules.ViewModels
 
         public ICommand LoginCommand => EnsureCommand(LoginCommandHandler);
 
-        public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler);
+        public ICommand CloseCommand => EnsureCommand(CloseCommandHandler);
 
         private void LoadedCommandHandler(Window window)
         {
@@ -180,7 +180,7 @@ namespace Modules.ViewModels
             return AllGoods.GetPermanentNormalGoods();
         }
 
-        private void ClsoeCommandHandler()
+        private void CloseCommandHandler()
         {
             if (IsShowConfirm)
             {
@@ -204,7 +204,7 @@ namespace Modules.ViewModels
             // After login the window closes only when the account is now VIP.
             if (AppManager.Current.Account.User.IsVip)
             {
-                ClsoeCommandHandler();
+                CloseCommandHandler();
             }
         }
     }

@@ -41,10 +41,10 @@ namespace Modules.ViewModels
         private string _fourthNum = "0";
         private void _dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            CaculateTime();
+            CalculateTime();
         }
 
-        private void CaculateTime()
+        private void CalculateTime()
         {
             DateTime now = DateTime.Now;
             // The target is today's 23:59:59, so diffToday.Days is always 0 and the first branch
@@ -56,7 +56,7 @@ namespace Modules.ViewModels
             int hourInterval = diffToday.Hours;
             int minuteInterval = diffToday.Minutes;
             int secondInterval = diffToday.Seconds;
-            int intervals = diffToday.Milliseconds;
+            int millisecondInterval = diffToday.Milliseconds;
             // With under two days left, whole days fold into hours and the last field shows
             // three-digit milliseconds, for example 05:12:30:250.
             if (dayInterval < 2)
@@ -65,7 +65,7 @@ namespace Modules.ViewModels
                 FirstNum = string.Format("{0:D2}", hourInterval);
                 SecondNum = string.Format("{0:D2}", minuteInterval);
                 ThirdNum = string.Format("{0:D2}", secondInterval);
-                FourthNum = string.Format("{0:D3}", intervals);
+                FourthNum = string.Format("{0:D3}", millisecondInterval);
             }
             else
             {
@@ -122,7 +122,7 @@ namespace Modules.ViewModels
 
         public ICommand LoadedCommand => EnsureCommand<Window>(LoadedCommandHandler);
         public ICommand LoginCommand => EnsureCommand(LoginCommandHandler);
-        public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler);
+        public ICommand CloseCommand => EnsureCommand(CloseCommandHandler);
 
         private void LoadedCommandHandler(Window window)
         {
@@ -142,7 +142,7 @@ namespace Modules.ViewModels
             return AllGoods.GetPermanentNormalGoods();
         }
 
-        private void ClsoeCommandHandler()
+        private void CloseCommandHandler()
         {
             if (IsShowConfirm)
             {
@@ -175,7 +175,7 @@ namespace Modules.ViewModels
             // purchase.
             if (AppManager.Current.Account.User.IsVip)
             {
-                ClsoeCommandHandler();
+                CloseCommandHandler();
             }
         }
     }

@@ -41,10 +41,10 @@ namespace Modules.ViewModels
         private string _fourthNum = "0";
         private void _dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            CaculateTime();
+            CalculateTime();
         }
 
-        private void CaculateTime()
+        private void CalculateTime()
         {
             DateTime now = DateTime.Now;
             // Today's 23:59:59 means Days stays 0, so the hours-minutes-seconds-milliseconds
@@ -56,7 +56,7 @@ namespace Modules.ViewModels
             int hourInterval = diffToday.Hours;
             int minuteInterval = diffToday.Minutes;
             int secondInterval = diffToday.Seconds;
-            int intervals = diffToday.Milliseconds;
+            int millisecondInterval = diffToday.Milliseconds;
             // Under two days remaining, days are folded into hours and milliseconds are shown with
             // three digits; otherwise the layout shifts to days, hours, minutes, seconds.
             if (dayInterval < 2)
@@ -65,7 +65,7 @@ namespace Modules.ViewModels
                 FirstNum = string.Format("{0:D2}", hourInterval);
                 SecondNum = string.Format("{0:D2}", minuteInterval);
                 ThirdNum = string.Format("{0:D2}", secondInterval);
-                FourthNum = string.Format("{0:D3}", intervals);
+                FourthNum = string.Format("{0:D3}", millisecondInterval);
             }
             else
             {
@@ -130,7 +130,7 @@ namespace Modules.ViewModels
 
         public ICommand LoadedCommand => EnsureCommand<Window>(LoadedCommandHandler);
         public ICommand LoginCommand => EnsureCommand(LoginCommandHandler);
-        public ICommand CloseCommand => EnsureCommand(ClsoeCommandHandler);
+        public ICommand CloseCommand => EnsureCommand(CloseCommandHandler);
 
         private void LoadedCommandHandler(Window window)
         {
@@ -150,7 +150,7 @@ namespace Modules.ViewModels
             return AllGoods.GetPermanentNormalGoods();
         }
 
-        private void ClsoeCommandHandler()
+        private void CloseCommandHandler()
         {
             if (IsShowConfirm)
             {
@@ -182,7 +182,7 @@ namespace Modules.ViewModels
             // Closes the window only after a successful login that results in VIP status.
             if (AppManager.Current.Account.User.IsVip)
             {
-                ClsoeCommandHandler();
+                CloseCommandHandler();
             }
         }
     }

@@ -126,10 +126,10 @@ namespace Modules.ViewModels
 
         private void DispatcherTimer_Tick(object sender, EventArgs e)
         {
-            CaculateTime();
+            CalculateTime();
         }
 
-        private void CaculateTime()
+        private void CalculateTime()
         {
             // The target is 23:59:59 today, so the remaining time is always under one day and the
             // day < 2 branch is the one taken.
