@@ -183,7 +183,6 @@ namespace Modules.ViewModels
                     var otherModels = models_with_group.Where(m => m.Info.Size > size);
                     var combinedModels = recommendedModels.Concat(otherModels);
 
-                    var firstModel = combinedModels.FirstOrDefault();
                     Models = new ObservableCollection<ModelItem>(combinedModels);
                 }
                 else
@@ -327,7 +326,6 @@ namespace Modules.ViewModels
                 var otherModels = models_with_group.Where(m => m.Info.Size > size);
                 var combinedModels = recommendedModels.Concat(otherModels);
 
-                var firstModel = combinedModels.FirstOrDefault();
                 // 将集合转换为ObservableCollection
                 Models = new ObservableCollection<ModelItem>(combinedModels);
             }

@@ -141,7 +141,6 @@ namespace Modules.ViewModels
                 var models =  list.Where(m=>m.Info.Size >size);
                 var resultModels = recommendModels.Concat(models);
 
-                ModelItem mostModel = resultModels.FirstOrDefault();
                 Models = new ObservableCollection<ModelItem>(resultModels) ;
             }
         }
