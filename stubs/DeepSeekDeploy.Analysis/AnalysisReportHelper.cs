@@ -22,15 +22,4 @@ namespace DeepSeekDeploy.Analysis
         public static void Report_PreperGetComputerInfo() { }
         public static void Report_RagModelOperation(string operation) { }
     }
-
-    /// <summary>Named by a using static; nothing is used from it.</summary>
-    public static class ReciprocalLogic
-    {
-    }
-}
-
-namespace DeepSeekDeploy.Analysis.Enums
-{
-    // Named in a using; nothing is used from it.
-    internal static class NamespaceMarker { }
 }
